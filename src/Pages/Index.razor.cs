@@ -89,7 +89,7 @@ namespace QuanoRia.Royalty.Client.Pages
 
         async Task DownloadFile(int billingFileId) {
             // Opens the download route with the file id appended, in a new browser tab.
-            await _jsRuntime.InvokeVoidAsync("eval", $"let _discard_ = open(`{Routes.FranchisesEndPoints.DownloadFile}/{billingFileId}`, `_blank`)");
+            await _jsRuntime.InvokeVoidAsync("eval", $"let _discard_ = open(`{QuanoRia.Royalty.Shared.Constants.Routes.FranchisesEndPoints.DownloadFile}/{billingFileId}`, `_blank`)");
         }
         private async Task OpenApprovalDialog(StoreAdjustmentViewModel adjust)
         {

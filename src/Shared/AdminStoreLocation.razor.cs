@@ -1,4 +1,3 @@
-using QuanoRia.Royalty.Client.Helpers.Constants;
 using QuanoRia.Royalty.Client.Services;
 using QuanoRia.Royalty.Client.Services.Interfaces;
 using QuanoRia.Royalty.Client.Shared.Components;
@@ -20,7 +19,6 @@ using System.Text.Json;
 using System.Reflection.Metadata.Ecma335;
 using System.Security.Claims;
 using QuanoRia.Royalty.Client.Extensions;
-using QuanoRia.Royalty.Shared.Helpers;
 
 namespace QuanoRia.Royalty.Client.Shared
 {

@@ -5,10 +5,8 @@ using QuanoRia.Royalty.Client.Services;
 using QuanoRia.Royalty.Client.Services.Interfaces;
 using QuanoRia.Royalty.Client.Shared;
 using QuanoRia.Royalty.Shared.Constants.Storage;
-using QuanoRia.Royalty.Shared.Helpers;
 using QuanoRia.Royalty.Client.Extensions;
 using Microsoft.JSInterop;
-using QuanoRia.Royalty.Shared.Responses.Franchises;
 using System.Security.Claims;
 
 namespace QuanoRia.Royalty.Client.Pages.Account;

@@ -264,7 +264,7 @@ namespace QuanoRia.Royalty.Client.Pages.Admin
             {
                 // Stores the brand list just rebuilt by LoadDataAsync, with each brand's Stores,
                 // as JSON text under the shared storage key.
-                await _localStorage.SetItemAsync(Storage.StorageConstants.Local.UserStores, System.Text.Json.JsonSerializer.Serialize(_UserBrands));
+                await _localStorage.SetItemAsync(QuanoRia.Royalty.Shared.Constants.Storage.StorageConstants.Local.UserStores, System.Text.Json.JsonSerializer.Serialize(_UserBrands));
                 await _jsRuntime.InvokeVoidAsync("updateTreeview");
             }
 

@@ -10,7 +10,6 @@ using Radzen;
 using Radzen.Blazor;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using QuanoRia.Royalty.Shared.ViewModels.Templates;
 using QuanoRia.Royalty.Shared.Constants.Permission;
 using QuanoRia.Royalty.Shared.Constants.Routes;
 using QuanoRia.Royalty.Client.Services.Interfaces;
@@ -133,7 +132,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                 columns.AddAttribute(45, "Width", "30px");
                 columns.AddAttribute(46, "Template", (RenderFragment<BillingFileViewModel>)(data => cell =>
                 {
-                    cell.AddContent(47, Shared.Utils.BytesToString(data.FileSize));
+                    cell.AddContent(47, Utils.BytesToString(data.FileSize));
                 }));
                 columns.CloseComponent();
 
@@ -306,7 +305,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             // gives 10.5 and is refused. A total of exactly 10 passes because the test is strictly
             // greater.
             var total = _billingFiles.Sum(s => s.FileSize) + _file.Size;
-            Double MB_Checked = Shared.Utils.ConvertBytesToMegabytes(total);
+            Double MB_Checked = Utils.ConvertBytesToMegabytes(total);
             Console.WriteLine(MB_Checked);
             if (MB_Checked > 10)
             {

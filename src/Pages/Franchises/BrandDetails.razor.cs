@@ -7,7 +7,6 @@ using QuanoRia.Royalty.Shared;
 using QuanoRia.Royalty.Shared.Auth;
 using QuanoRia.Royalty.Shared.ViewModels.Franchises;
 using QuanoRia.Royalty.Shared.Requests.Franchises;
-using QuanoRia.Royalty.Shared.Models.Constants;
 using QuanoRia.Royalty.Client.Pages.Franchises.Partials;
 
 namespace QuanoRia.Royalty.Client.Pages.Franchises

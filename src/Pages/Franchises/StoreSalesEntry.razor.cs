@@ -2,7 +2,6 @@ using QuanoRia.Royalty.Client.Extensions;
 using QuanoRia.Royalty.Client.Services;
 using QuanoRia.Royalty.Client.Services.Interfaces;
 using QuanoRia.Royalty.Shared;
-using QuanoRia.Royalty.Shared.Constants.Role;
 using QuanoRia.Royalty.Shared.Extensions;
 using QuanoRia.Royalty.Shared.Requests.Franchises;
 using QuanoRia.Royalty.Shared.ViewModels.Franchises;

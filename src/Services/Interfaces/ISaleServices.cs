@@ -1,7 +1,6 @@
 using QuanoRia.Royalty.Client.Services.Common;
 using QuanoRia.Royalty.Shared;
 using QuanoRia.Royalty.Shared.Requests.Franchises;
-using QuanoRia.Royalty.Shared.Responses.Franchises;
 using QuanoRia.Royalty.Shared.ViewModels;
 using QuanoRia.Royalty.Shared.ViewModels.Franchises;
 using QuanoRia.Royalty.Shared.ViewModels.Sales;

@@ -1,7 +1,6 @@
 using QuanoRia.Royalty.Client.Services;
 using QuanoRia.Royalty.Client.Services.Interfaces;
 using QuanoRia.Royalty.Shared.Constants.Storage;
-using QuanoRia.Royalty.Shared.ViewModels.Users;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Radzen;

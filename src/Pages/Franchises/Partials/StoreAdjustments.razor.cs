@@ -18,12 +18,9 @@ using System.Text.Json;
 using System.Net.Http;
 using Blazored.LocalStorage;
 using QuanoRia.Royalty.Client.Services;
-using QuanoRia.Royalty.Shared.Constants;
+using Messages = QuanoRia.Royalty.Shared.Constants.Messages;
 using QuanoRia.Royalty.Shared.Constants.Permission;
-using QuanoRia.Royalty.Shared.Controllers.BillingPeriod;
 using QuanoRia.Royalty.Shared.ViewModels;
-using QuanoRia.Royalty.Shared.ViewModels.Calendar;
-using QuanoRia.Royalty.Shared.ViewModels.SalesAuditReport;
 using Microsoft.JSInterop;
 
 #endregion
