@@ -1,0 +1,47 @@
+using Blazored.LocalStorage;
+using Bunit;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using QuanoRia.Royalty.Client.Extensions;
+using QuanoRia.Royalty.Client.Services.Interfaces;
+using QuanoRia.Royalty.Server;
+using QuanoRia.Royalty.Shared.Auth.Requests;
+
+namespace QuanoRia.Royalty.Tests
+{
+    /// <summary>
+    /// The client's own registrations, as Program.cs makes them, with the HttpClient pointed at
+    /// the stand-in back end run in-process (fresh data for every test) and local storage kept in
+    /// memory. Browser functions answer loosely.
+    /// </summary>
+    public class AppContext : BunitContext
+    {
+        public WebApplicationFactory<Program> Stub { get; } = new();
+        public InMemoryLocalStorage Storage { get; } = new();
+        public Db Db => Stub.Services.GetRequiredService<Db>();
+
+        public AppContext()
+        {
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            Services.AddClientServices();
+            Services.AddSingleton<ILocalStorageService>(Storage);
+            Services.AddScoped(_ => Stub.CreateClient());
+        }
+
+        /// <summary>
+        /// Signs the seeded user in by user name, through the client's AuthService.
+        /// </summary>
+        public async Task SignIn(string userName)
+        {
+            var result = await Services.GetRequiredService<IAuthService>().GetLoginAsJWTAsync(new WmLoginAsRequest { UserName = userName, Token = "", UserId = 0 }, false);
+            Xunit.Assert.True(result.Success, result.Message);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing)
+                Stub.Dispose();
+        }
+    }
+}
