@@ -13,6 +13,7 @@ namespace QuanoRia.Royalty.Shared.Constants.Routes
         public const string AzureAdToken = "api/auth/AzureAdToken";
         public const string UserData = "api/auth/UserData";
         public const string RegisterUser = "api/auth/RegisterUser";
+        public const string GetUsers = "api/auth/GetUsers";
     }
 
     public static class FranchisesEndPoints

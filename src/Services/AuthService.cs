@@ -69,6 +69,11 @@ namespace QuanoRia.Royalty.Client.Services
             return _httpClient.CallAsync<UserViewModel>(AuthEndPoints.RegisterUser, request);
         }
 
+        public Task<ServiceResponse<List<UserViewModel>>> GetUsers()
+        {
+            return _httpClient.CallAsync<List<UserViewModel>>(AuthEndPoints.GetUsers);
+        }
+
         public async Task Logout()
         {
             await LogoutAs();

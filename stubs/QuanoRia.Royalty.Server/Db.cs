@@ -17,6 +17,7 @@ namespace QuanoRia.Royalty.Server
     {
         public int User { get; set; }
         public int Store { get; set; }
+        public int Auditory { get; set; }
     }
 
     public class StoredFile : BillingFileViewModel

@@ -21,7 +21,7 @@ using QuanoRia.Royalty.Shared.ViewModels.Security;
 
 namespace QuanoRia.Royalty.Client.Pages.Admin
 {
-    [Route("/admin/manage-stores/{User}")]
+    [Route("/admin/manage-stores/{_userIdPermisions:int}")]
     public class ManageStoresAccess : ComponentBase
     {
         [Parameter]

@@ -27,6 +27,7 @@ namespace QuanoRia.Royalty.Client.Services.Interfaces
         Task<AzureAdAuthResponse> GetAzureAdAuthConfig();
         Task<ServiceResponse<string>> GetAzureJWTAsync(AzureAdAuthorizationCodeRequest request);
         Task<ServiceResponse<UserViewModel>> RegisterUser(UserViewModel request);
+        Task<ServiceResponse<List<UserViewModel>>> GetUsers();
         Task Logout();
         Task LogoutAs();
     }

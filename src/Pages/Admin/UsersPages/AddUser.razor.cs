@@ -12,7 +12,7 @@ using System.Linq.Expressions;
 
 namespace QuanoRia.Royalty.Client.Pages.Admin.UsersPages
 {
-    [Route("/admin/adduser/{User}")]
+    [Route("/admin/adduser/{_userSessionId:int}")]
     public class AddUser : ComponentBase
     {
         #region Injections
@@ -42,7 +42,7 @@ namespace QuanoRia.Royalty.Client.Pages.Admin.UsersPages
 
         #region Params
         [Parameter] public int _userSessionId { get; set; }
-        [Parameter] public List<UserViewModel> _userList { get; set; }
+        [Parameter] public List<UserViewModel> _userList { get; set; } = new();
         #endregion
 
         #region Layout
