@@ -7,6 +7,7 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddSingleton(_ => Db.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")));
 builder.Services.AddSingleton<Tokens>();
 
+builder.WebHost.UseStaticWebAssets();
 var app = builder.Build();
 app.UseBlazorFrameworkFiles();
 app.UseStaticFiles();

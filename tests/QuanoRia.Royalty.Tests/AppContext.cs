@@ -1,7 +1,10 @@
 using Blazored.LocalStorage;
 using Bunit;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using QuanoRia.Royalty.Client.Extensions;
 using QuanoRia.Royalty.Client.Services.Interfaces;
 using QuanoRia.Royalty.Server;
@@ -23,7 +26,10 @@ namespace QuanoRia.Royalty.Tests
         public AppContext()
         {
             JSInterop.Mode = JSRuntimeMode.Loose;
+            Services.RemoveAll<IAuthorizationService>();
+            Services.RemoveAll<IAuthorizationPolicyProvider>();
             Services.AddClientServices();
+            Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
             Services.AddSingleton<ILocalStorageService>(Storage);
             Services.AddScoped(_ => Stub.CreateClient());
         }

@@ -99,6 +99,13 @@ public class ExternalLogin : ComponentBase
         builder.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LoginWorldManager));
         builder.AddContent(38, "Login");
         builder.CloseElement();
+        // The Azure AD popup clicks this one ("#btnLoginAd"), which runs LoginAzureAd.
+        builder.OpenElement(39, "button");
+        builder.AddAttribute(40, "id", "btnLoginAd");
+        builder.AddAttribute(41, "type", "button");
+        builder.AddAttribute(42, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LoginAzureAd));
+        builder.AddContent(43, "Login");
+        builder.CloseElement();
         builder.CloseElement();
     }
 

@@ -102,8 +102,8 @@ namespace QuanoRia.Royalty.Client.Shared.Components
                     treeBuilder.OpenComponent<RadzenTreeLevel>(29);
                     treeBuilder.AddAttribute(30, "TextProperty", "BrandName");
                     treeBuilder.AddAttribute(31, "ChildrenProperty", "Stores");
-                    // Every brand gets the same expanded state computed above.
-                    treeBuilder.AddAttribute(32, "Expanded", new Func<object, bool>(data => expand));
+                    // A brand opens with the state computed above, or when it holds the remembered store.
+                    treeBuilder.AddAttribute(32, "Expanded", new Func<object, bool>(data => expand || ((BrandViewModel)data).Expanded));
                     treeBuilder.AddAttribute(33, "Template", (RenderFragment<RadzenTreeItem>)(context => brandBuilder =>
                     {
                         var brand = context.Value as BrandViewModel;
