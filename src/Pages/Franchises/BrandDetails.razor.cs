@@ -171,6 +171,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
         }
         private void ClearList()
         {
+            brandStores = new List<StoreViewModel>();
         }
 
         /// <summary>
