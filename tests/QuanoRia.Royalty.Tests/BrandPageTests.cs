@@ -1,0 +1,113 @@
+using Blazored.Toast;
+using Bunit;
+using Bunit.Rendering;
+using ClosedXML.Excel;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using QuanoRia.Royalty.Client.Pages.Franchises;
+using QuanoRia.Royalty.Client.Services.Interfaces;
+using QuanoRia.Royalty.Server;
+using QuanoRia.Royalty.Shared.Requests.Franchises;
+using QuanoRia.Royalty.Shared.ViewModels.Franchises;
+using Radzen;
+using Radzen.Blazor;
+using Xunit;
+
+namespace QuanoRia.Royalty.Tests
+{
+    public class BrandPageTests
+    {
+        private static async Task<(AppContext ctx, IRenderedComponent<BrandDetails> page, IRenderedComponent<ContainerFragment> host)> Open(string user = "franchisee", string brand = "NWG")
+        {
+            var ctx = new AppContext();
+            await ctx.SignIn(user);
+            var host = ctx.Render(b => { b.OpenComponent<RadzenDialog>(0); b.CloseComponent(); b.OpenComponent<BlazoredToasts>(1); b.CloseComponent(); });
+            var page = ctx.Render<BrandDetails>(p => p.Add(x => x.brandCode, brand));
+            return (ctx, page, host);
+        }
+
+        private static void Click(IRenderedComponent<IComponent> cut, string text) =>
+            cut.FindAll("button").First(b => b.TextContent.Contains(text)).Click();
+
+        private static async Task<IRenderedComponent<ContainerFragment>> OpenDialog(IRenderedComponent<BrandDetails> page, IRenderedComponent<ContainerFragment> host)
+        {
+            page.WaitForAssertion(() => Assert.NotEmpty(GridRows(page)), T);
+            page.FindAll("button").First(b => b.TextContent.Contains("Adjustments")).Click();
+            host.WaitForAssertion(() => Assert.NotEmpty(host.FindAll("input[name=TxtAdjustAmount]")), T);
+            return host;
+        }
+
+        private static readonly TimeSpan T = TimeSpan.FromSeconds(15);
+
+        private static string Money(decimal? value) => string.Format(new System.Globalization.CultureInfo("en-US"), "{0:C}", value);
+
+        private static decimal WeekNet(Db db, int store, VwFiscalPeriodViewModel week) =>
+            db.Sales.Where(s => s.StoreId == store && s.SaleDate >= week.week_start_date && s.SaleDate <= week.week_end_date).Sum(s => s.NetSales ?? 0);
+
+        private static List<string[]> GridRows(IRenderedComponent<BrandDetails> page) =>
+            page.FindAll("tbody tr.rz-data-row").Select(r => r.QuerySelectorAll("td").Select(td => td.TextContent.Trim()).ToArray()).ToList();
+
+        [Fact]
+        public async Task OpeningABrandShowsItsWeeksAndTheUsersStoresWithTheirFigures()
+        {
+            var (ctx, page, _) = await Open();
+            using var _ = ctx;
+            page.WaitForAssertion(() => Assert.Equal(2, GridRows(page).Count), T);
+            Assert.Contains("NWG - Northwind Grill", page.Find("h3.card-title").TextContent);
+            var week = ctx.Db.OfferedWeeks(Db.Today.Year, [1]).First();
+            Assert.Equal(week.PeriodId, page.FindComponent<RadzenDropDown<string>>().Instance.Value);
+            var rows = GridRows(page);
+            Assert.Equal(["Downtown", "Weekly", "USA", Money(WeekNet(ctx.Db, 1, week)), "", "", Money(WeekNet(ctx.Db, 1, week))], rows[0]);
+            Assert.Equal("Lakeside", rows[1][0]);
+        }
+    
+        [Fact]
+        public async Task ABrandTheUserMayNotSeeSendsTheUserHome()
+        {
+            var (ctx, page, _) = await Open(brand: "FBK");
+            using var _ctx = ctx;
+            var nav = ctx.Services.GetRequiredService<NavigationManager>();
+            page.WaitForAssertion(() => Assert.Equal(nav.BaseUri, nav.Uri), T);
+        }
+    
+        [Fact]
+        public async Task ClearingThePeriodEmptiesTheGridAndAnotherWeekShowsItsFigures()
+        {
+            var (ctx, page, _) = await Open();
+            using var _ctx = ctx;
+            page.WaitForAssertion(() => Assert.Equal(2, GridRows(page).Count), T);
+            page.Find(".rz-dropdown-clear-icon").Click();
+            page.WaitForAssertion(() => Assert.Empty(GridRows(page)), T);
+            var week = ctx.Db.OfferedWeeks(Db.Today.Year, [1])[3];
+            page.FindAll("li.rz-dropdown-item")[3].Click();
+            page.WaitForAssertion(() => Assert.Equal(Money(WeekNet(ctx.Db, 1, week)), GridRows(page)[0][3]), T);
+        }
+    
+        [Fact]
+        public async Task EachExportDownloadsAWorkbookOfTheGridsWeek()
+        {
+            var (ctx, page, _) = await Open();
+            using var _ctx = ctx;
+            page.WaitForAssertion(() => Assert.Equal(2, GridRows(page).Count), T);
+            var week = ctx.Db.OfferedWeeks(Db.Today.Year, [1])[2];
+            page.FindAll("li.rz-dropdown-item")[2].Click();
+            page.WaitForAssertion(() => Assert.NotEqual("$0.00", GridRows(page)[0][3]), T);
+            var grid = GridRows(page);
+            page.FindAll("button").First(b => b.TextContent.Contains("Detail")).Click();
+            page.FindAll("button").First(b => b.TextContent.Contains("Summarized")).Click();
+            var sheets = new List<IXLWorksheet>();
+            foreach (var call in ctx.JSInterop.Invocations.Where(i => i.Identifier == "eval"))
+            {
+                var response = await ctx.Stub.CreateClient().GetAsync(((string)call.Arguments[0]).Split('`')[1]);
+                Assert.Equal("attachment", response.Content.Headers.ContentDisposition.DispositionType);
+                sheets.Add(new XLWorkbook(await response.Content.ReadAsStreamAsync()).Worksheet(1));
+            }
+            var detail = sheets[0].RowsUsed().Skip(1).Where(r => r.Cell(3).GetString() == "Downtown").ToList();
+            Assert.All(detail, r => Assert.InRange(r.Cell(4).GetDateTime(), week.week_start_date, week.week_end_date));
+            Assert.Equal(grid[0][3], Money(detail.Sum(r => (decimal)r.Cell(5).GetDouble())));
+            var summary = sheets[1].RowsUsed().Skip(1).ToList();
+            Assert.Equal(["NWG101", "NWG105", "NWG310"], summary.Select(r => r.Cell(2).GetString()));
+            Assert.Equal(grid[1][3], Money((decimal)summary[1].Cell(6).GetDouble()));
+        }
+    }
+}
