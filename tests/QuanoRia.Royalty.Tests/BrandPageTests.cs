@@ -95,6 +95,7 @@ namespace QuanoRia.Royalty.Tests
             var grid = GridRows(page);
             page.FindAll("button").First(b => b.TextContent.Contains("Detail")).Click();
             page.FindAll("button").First(b => b.TextContent.Contains("Summarized")).Click();
+            page.WaitForAssertion(() => Assert.Equal(2, ctx.JSInterop.Invocations.Count(i => i.Identifier == "eval")), T);
             var sheets = new List<IXLWorksheet>();
             foreach (var call in ctx.JSInterop.Invocations.Where(i => i.Identifier == "eval"))
             {
@@ -108,6 +109,51 @@ namespace QuanoRia.Royalty.Tests
             var summary = sheets[1].RowsUsed().Skip(1).ToList();
             Assert.Equal(["NWG101", "NWG105", "NWG310"], summary.Select(r => r.Cell(2).GetString()));
             Assert.Equal(grid[1][3], Money((decimal)summary[1].Cell(6).GetDouble()));
+        }
+    
+        [Fact]
+        public async Task SavingAnAmountAndATotalShowsTheNewFiguresAndReachesTheApprovers()
+        {
+            var (ctx, page, host) = await Open();
+            using var _ctx = ctx;
+            await OpenDialog(page, host);
+            var week = ctx.Db.OfferedWeeks(Db.Today.Year, [1])[0];
+            decimal net1 = WeekNet(ctx.Db, 1, week), net2 = WeekNet(ctx.Db, 2, week);
+            host.FindAll("input[name=TxtAdjustAmount]")[0].Change("150");
+            host.FindAll("input[name=TxtTotalAdjust]")[1].Change("999");
+            host.Find("form").Submit();
+            host.WaitForAssertion(() => Assert.Contains("Adjustments registerd successfully.", host.Markup), T);
+            host.WaitForAssertion(() => Assert.Empty(host.FindAll("form")), T);
+            page.WaitForAssertion(() => Assert.Equal([Money(150), Money(net1 + 150), Money(net1 + 150)], GridRows(page)[0][4..7]), T);
+            Assert.Equal([Money(999 - net2), Money(999), Money(999)], GridRows(page)[1][4..7]);
+            var pending = await ctx.Services.GetRequiredService<IFranchisesService>().GetStoresAdjustments(new GetStoresAdjustmentsRequest { status = 0, active = 1 });
+            Assert.Equal([1, 2], pending.Data.Select(a => a.StoreId).Order());
+        }
+    
+        [Fact]
+        public async Task SavingWithNothingEnteredSaysSoAndKeepsTheDialog()
+        {
+            var (ctx, page, host) = await Open();
+            using var _ctx = ctx;
+            await OpenDialog(page, host);
+            host.Find("form").Submit();
+            host.WaitForAssertion(() => Assert.Contains("There are no adjustments to process.", host.Markup), T);
+            Assert.Single(host.FindAll("form"));
+            Assert.Empty(ctx.Db.Adjustments);
+        }
+
+        [Fact]
+        public async Task CancelChangesNothing()
+        {
+            var (ctx, page, host) = await Open();
+            using var _ctx = ctx;
+            await OpenDialog(page, host);
+            var before = GridRows(page);
+            host.FindAll("input[name=TxtAdjustAmount]")[0].Change("150");
+            host.FindAll("button").First(b => b.TextContent.Contains("Cancel")).Click();
+            host.WaitForAssertion(() => Assert.Empty(host.FindAll("form")), T);
+            Assert.Empty(ctx.Db.Adjustments);
+            Assert.Equal(before, GridRows(page));
         }
     }
 }

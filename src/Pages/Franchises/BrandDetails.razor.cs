@@ -218,12 +218,9 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
            ShowClose = false
        });
 
-            // A non-null result means the dialog closed with a result, so stores are reloaded to
-            // show the new adjustments.
-            if (addStoreModal != null)
-            {
-                await GetStores();
-            }
+            // The dialog edits these same store rows, so the period's stores are reloaded after
+            // Save (the new adjustments) and after Cancel (dropping what was typed).
+            await OnPeriodChange(_fiscalPeriodSelected);
         }
 
 
