@@ -9,7 +9,6 @@ using QuanoRia.Royalty.Client.Services.Interfaces;
 using QuanoRia.Royalty.Server;
 using QuanoRia.Royalty.Shared.Requests.Franchises;
 using QuanoRia.Royalty.Shared.ViewModels.Franchises;
-using Radzen;
 using Radzen.Blazor;
 using Xunit;
 
@@ -20,21 +19,22 @@ namespace QuanoRia.Royalty.Tests
         private static async Task<(AppContext ctx, IRenderedComponent<BrandDetails> page, IRenderedComponent<ContainerFragment> host)> Open(string user = "franchisee", string brand = "NWG")
         {
             var ctx = new AppContext();
+            ctx.Db.Sales.Add(new() { StoreId = 1, SaleDate = Db.Today, NetSales = 1000 });
+            ctx.Db.Sales.Add(new() { StoreId = 2, SaleDate = Db.Today, NetSales = 400 });
             await ctx.SignIn(user);
             var host = ctx.Render(b => { b.OpenComponent<RadzenDialog>(0); b.CloseComponent(); b.OpenComponent<BlazoredToasts>(1); b.CloseComponent(); });
             var page = ctx.Render<BrandDetails>(p => p.Add(x => x.brandCode, brand));
             return (ctx, page, host);
         }
 
-        private static void Click(IRenderedComponent<IComponent> cut, string text) =>
+        private static void Click<TComponent>(IRenderedComponent<TComponent> cut, string text) where TComponent : IComponent =>
             cut.FindAll("button").First(b => b.TextContent.Contains(text)).Click();
 
-        private static async Task<IRenderedComponent<ContainerFragment>> OpenDialog(IRenderedComponent<BrandDetails> page, IRenderedComponent<ContainerFragment> host)
+        private static void OpenDialog(IRenderedComponent<BrandDetails> page, IRenderedComponent<ContainerFragment> host)
         {
             page.WaitForAssertion(() => Assert.NotEmpty(GridRows(page)), T);
-            page.FindAll("button").First(b => b.TextContent.Contains("Adjustments")).Click();
+            Click(page, "Adjustments");
             host.WaitForAssertion(() => Assert.NotEmpty(host.FindAll("input[name=TxtAdjustAmount]")), T);
-            return host;
         }
 
         private static readonly TimeSpan T = TimeSpan.FromSeconds(15);
@@ -54,13 +54,16 @@ namespace QuanoRia.Royalty.Tests
             using var _ = ctx;
             page.WaitForAssertion(() => Assert.Equal(2, GridRows(page).Count), T);
             Assert.Contains("NWG - Northwind Grill", page.Find("h3.card-title").TextContent);
-            var week = ctx.Db.OfferedWeeks(Db.Today.Year, [1]).First();
+            var weeks = ctx.Db.OfferedWeeks(Db.Today.Year, [1]);
+            var week = weeks[0];
+            Assert.Equal(weeks.Count, page.FindAll("li.rz-dropdown-item").Count);
+            Assert.Contains("- Closed", page.FindAll("li.rz-dropdown-item")[3].TextContent);
             Assert.Equal(week.PeriodId, page.FindComponent<RadzenDropDown<string>>().Instance.Value);
             var rows = GridRows(page);
             Assert.Equal(["Downtown", "Weekly", "USA", Money(WeekNet(ctx.Db, 1, week)), "", "", Money(WeekNet(ctx.Db, 1, week))], rows[0]);
             Assert.Equal("Lakeside", rows[1][0]);
         }
-    
+
         [Fact]
         public async Task ABrandTheUserMayNotSeeSendsTheUserHome()
         {
@@ -69,7 +72,7 @@ namespace QuanoRia.Royalty.Tests
             var nav = ctx.Services.GetRequiredService<NavigationManager>();
             page.WaitForAssertion(() => Assert.Equal(nav.BaseUri, nav.Uri), T);
         }
-    
+
         [Fact]
         public async Task ClearingThePeriodEmptiesTheGridAndAnotherWeekShowsItsFigures()
         {
@@ -82,7 +85,7 @@ namespace QuanoRia.Royalty.Tests
             page.FindAll("li.rz-dropdown-item")[3].Click();
             page.WaitForAssertion(() => Assert.Equal(Money(WeekNet(ctx.Db, 1, week)), GridRows(page)[0][3]), T);
         }
-    
+
         [Fact]
         public async Task EachExportDownloadsAWorkbookOfTheGridsWeek()
         {
@@ -91,10 +94,10 @@ namespace QuanoRia.Royalty.Tests
             page.WaitForAssertion(() => Assert.Equal(2, GridRows(page).Count), T);
             var week = ctx.Db.OfferedWeeks(Db.Today.Year, [1])[2];
             page.FindAll("li.rz-dropdown-item")[2].Click();
-            page.WaitForAssertion(() => Assert.NotEqual("$0.00", GridRows(page)[0][3]), T);
+            page.WaitForAssertion(() => Assert.Equal(Money(WeekNet(ctx.Db, 1, week)), GridRows(page)[0][3]), T);
             var grid = GridRows(page);
-            page.FindAll("button").First(b => b.TextContent.Contains("Detail")).Click();
-            page.FindAll("button").First(b => b.TextContent.Contains("Summarized")).Click();
+            Click(page, "Detail");
+            Click(page, "Summarized");
             page.WaitForAssertion(() => Assert.Equal(2, ctx.JSInterop.Invocations.Count(i => i.Identifier == "eval")), T);
             var sheets = new List<IXLWorksheet>();
             foreach (var call in ctx.JSInterop.Invocations.Where(i => i.Identifier == "eval"))
@@ -110,13 +113,13 @@ namespace QuanoRia.Royalty.Tests
             Assert.Equal(["NWG101", "NWG105", "NWG310"], summary.Select(r => r.Cell(2).GetString()));
             Assert.Equal(grid[1][3], Money((decimal)summary[1].Cell(6).GetDouble()));
         }
-    
+
         [Fact]
         public async Task SavingAnAmountAndATotalShowsTheNewFiguresAndReachesTheApprovers()
         {
             var (ctx, page, host) = await Open();
             using var _ctx = ctx;
-            await OpenDialog(page, host);
+            OpenDialog(page, host);
             var week = ctx.Db.OfferedWeeks(Db.Today.Year, [1])[0];
             decimal net1 = WeekNet(ctx.Db, 1, week), net2 = WeekNet(ctx.Db, 2, week);
             host.FindAll("input[name=TxtAdjustAmount]")[0].Change("150");
@@ -129,13 +132,13 @@ namespace QuanoRia.Royalty.Tests
             var pending = await ctx.Services.GetRequiredService<IFranchisesService>().GetStoresAdjustments(new GetStoresAdjustmentsRequest { status = 0, active = 1 });
             Assert.Equal([1, 2], pending.Data.Select(a => a.StoreId).Order());
         }
-    
+
         [Fact]
         public async Task SavingWithNothingEnteredSaysSoAndKeepsTheDialog()
         {
             var (ctx, page, host) = await Open();
             using var _ctx = ctx;
-            await OpenDialog(page, host);
+            OpenDialog(page, host);
             host.Find("form").Submit();
             host.WaitForAssertion(() => Assert.Contains("There are no adjustments to process.", host.Markup), T);
             Assert.Single(host.FindAll("form"));
@@ -147,13 +150,43 @@ namespace QuanoRia.Royalty.Tests
         {
             var (ctx, page, host) = await Open();
             using var _ctx = ctx;
-            await OpenDialog(page, host);
+            OpenDialog(page, host);
             var before = GridRows(page);
             host.FindAll("input[name=TxtAdjustAmount]")[0].Change("150");
-            host.FindAll("button").First(b => b.TextContent.Contains("Cancel")).Click();
+            Click(host, "Cancel");
             host.WaitForAssertion(() => Assert.Empty(host.FindAll("form")), T);
             Assert.Empty(ctx.Db.Adjustments);
             Assert.Equal(before, GridRows(page));
+        }
+
+        [Theory]
+        [InlineData("TxtAdjustAmount", "TxtTotalAdjust", 150, 1150)]
+        [InlineData("TxtTotalAdjust", "TxtAdjustAmount", 900, -100)]
+        public async Task EachFieldOfARowDerivesAndLocksTheOtherUntilCleared(string typed, string derived, decimal value, decimal expected)
+        {
+            var (ctx, page, host) = await Open();
+            using var _ctx = ctx;
+            OpenDialog(page, host);
+            RadzenNumeric<decimal?> Field(string name) => host.FindComponents<RadzenNumeric<decimal?>>().First(n => n.Instance.Name == name).Instance;
+            host.FindAll($"input[name={typed}]")[0].Change(value.ToString());
+            host.WaitForAssertion(() => Assert.Equal(expected, Field(derived).Value), T);
+            Assert.True(Field(derived).ReadOnly);
+            host.FindAll($"input[name={typed}]")[0].Change("");
+            host.WaitForAssertion(() => Assert.Null(Field(derived).Value), T);
+            Assert.False(Field(derived).ReadOnly);
+        }
+
+        [Fact]
+        public async Task OnlyFilledRowsAreSent()
+        {
+            var (ctx, page, host) = await Open();
+            using var _ctx = ctx;
+            OpenDialog(page, host);
+            host.FindAll("input[name=TxtAdjustAmount]")[1].Change("-50");
+            host.Find("form").Submit();
+            host.WaitForAssertion(() => Assert.Empty(host.FindAll("form")), T);
+            var saved = Assert.Single(ctx.Db.Adjustments);
+            Assert.Equal((2, 400m, -50m, 350m), (saved.StoreId, saved.TotalNetSales, saved.AdjustmentAmount.Value, saved.TotalAdjustment.Value));
         }
     }
 }
