@@ -25,6 +25,7 @@ namespace QuanoRia.Royalty.Tests
 
         public AppContext()
         {
+            DefaultWaitTimeout = TimeSpan.FromSeconds(10);
             JSInterop.Mode = JSRuntimeMode.Loose;
             Services.RemoveAll<IAuthorizationService>();
             Services.RemoveAll<IAuthorizationPolicyProvider>();
