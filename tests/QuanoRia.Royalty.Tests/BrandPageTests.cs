@@ -67,10 +67,14 @@ namespace QuanoRia.Royalty.Tests
         [Fact]
         public async Task ABrandTheUserMayNotSeeSendsTheUserHome()
         {
-            var (ctx, page, _) = await Open(brand: "FBK");
-            using var _ctx = ctx;
+            using var ctx = new AppContext();
+            await ctx.SignIn("franchisee");
             var nav = ctx.Services.GetRequiredService<NavigationManager>();
-            page.WaitForAssertion(() => Assert.Equal(nav.BaseUri, nav.Uri), T);
+            nav.NavigateTo("/FBK");
+            var app = ctx.Render<QuanoRia.Royalty.Client.App>();
+            app.WaitForAssertion(() => Assert.Contains("Welcome to", app.Markup), T);
+            Assert.Equal(nav.BaseUri, nav.Uri);
+            Assert.Empty(app.FindComponents<BrandDetails>());
         }
 
         [Fact]
