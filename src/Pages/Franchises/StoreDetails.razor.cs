@@ -75,7 +75,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             loadLocations = true;
             await GetStoreData();
             _widthContent = "min-width:100%;";
-            loadLocations = false;
+            loadLocations = store?.Brand is null;
         }
 
         private async Task GetStoreData()
@@ -121,6 +121,10 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                     {
                         _navigationManager.NavigateTo("/", false);
                     }
+                }
+                else
+                {
+                    _navigationManager.NavigateTo("/", false);
                 }
             }
         }
