@@ -20,8 +20,6 @@ namespace QuanoRia.Royalty.Tests
     /// </summary>
     public class AdminTests : IDisposable
     {
-        static AdminTests() => BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
-
         private readonly AppContext _ctx = new();
         private IRenderedComponent<RadzenDialog> _dialog;
         private IRenderedComponent<BlazoredToasts> _toasts;
