@@ -368,6 +368,8 @@ namespace QuanoRia.Royalty.Client.Pages.Admin
                 content.AddContent(40, " - ");
                 content.AddContent(41, brand.BrandName);
             }));
+            // The validator below finds the dropdown by this name.
+            builder.AddAttribute(42, "Name", "ddBrand");
             builder.CloseComponent();
             builder.OpenComponent<RadzenRequiredValidator>(43);
             builder.AddAttribute(44, "Component", "ddBrand");
