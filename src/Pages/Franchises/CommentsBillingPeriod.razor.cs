@@ -53,6 +53,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
         IJSRuntime _jsRuntime { get; set; }
 
         CommentsBillingPeriodViewModel _commentDefault = new CommentsBillingPeriodViewModel();
+        List<CommentsBillingPeriodViewModel> _shownComments;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -99,11 +100,13 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             builder.CloseElement();
         }
 
-        protected override async Task OnInitializedAsync()
+        protected override async Task OnParametersSetAsync()
         {
 
-            // Only the first comment is edited; an empty list starts a blank one. This runs once,
-            // so later changes to _comments do not reload the box.
+            // Only the first comment is edited; an empty list starts a blank one. The box reloads
+            // only when a new _comments list arrives (another week), so other renders keep typing.
+            if (_comments == _shownComments) return;
+            _shownComments = _comments;
             _commentDefault = _comments.Count() > 0 ? _comments.First() : new CommentsBillingPeriodViewModel();
 
 

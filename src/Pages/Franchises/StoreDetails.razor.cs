@@ -169,9 +169,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             _request.week = _fiscalPeriod.week_period_number;
             _request.period = _fiscalPeriod.period_number;
             await GetSales();
-            // Files are looked up by StoreNumber, while sales, comments and adjustments use
-            // StoreId.
-            _requestFiles.store = store.StoreNumber;
+            _requestFiles.store = store.StoreId;
             _requestFiles.year = _fiscalPeriod.year_code;
             _requestFiles.period = _fiscalPeriod.period_number;
             _requestFiles.week = _fiscalPeriod.week_period_number;

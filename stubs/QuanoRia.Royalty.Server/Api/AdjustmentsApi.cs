@@ -21,6 +21,21 @@ namespace QuanoRia.Royalty.Server.Api
                             && (request.week == null || a.FiscalWeek == request.week))
                         .OrderByDescending(a => a.DateCreated).Select(a => Full(db, a)).ToList()
                 });
+
+            app.MapPost(FranchisesEndPoints.SaveAdjustment, (Db db, StoreAdjustmentViewModel adjustment) =>
+                new ServiceResponse<StoreAdjustmentViewModel> { Data = Full(db, Save(db, adjustment)) });
+
+            // The support document is kept as a billing file of the week and linked to the week's
+            // active adjustment.
+            app.MapPost(FranchisesEndPoints.UploadAdjustFile + "/{store}/{year}/{period}/{week}", async (Db db, HttpRequest http, int store, int year, int period, int week) =>
+            {
+                var adjustment = db.Adjustments.FirstOrDefault(a => a.IsActive && a.StoreId == store && a.FiscalYear == year && a.FiscalPeriod == period && a.FiscalWeek == week);
+                var file = (await http.ReadFormAsync()).Files.FirstOrDefault();
+                if (adjustment == null || file == null)
+                    return new ServiceResponse<StoreAdjustmentViewModel> { Success = false, Message = "There is no active adjustment or file for this week." };
+                adjustment.BillingPeriodFileId = (await FilesApi.Store(db, file, store, year, period, week)).BillingPeriodFileId;
+                return new ServiceResponse<StoreAdjustmentViewModel> { Data = Full(db, adjustment) };
+            });
         }
 
         /// <summary>
