@@ -190,6 +190,7 @@ _uploadField = (Radzen.Blazor.RadzenUpload)__value;
                 __builder2.CloseElement(); // div
 
                 __builder2.CloseElement(); // div
+                __builder2.CloseElement(); // div
                 __builder2.AddMarkupContent(94, "\r\n        ");
                 __builder2.OpenComponent<Radzen.Blazor.RadzenButton>(95);
                 __builder2.AddAttribute(96, "ButtonType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Radzen.ButtonType>(Radzen.ButtonType.Submit));
