@@ -41,19 +41,23 @@ namespace QuanoRia.Royalty.Tests
         static VwFiscalPeriodViewModel LastWeek => Db.FiscalWeeks(DateTime.Today.Year).Last(w => w.week_end_date < DateTime.Today);
         static VwFiscalPeriodViewModel CurrentWeek => Db.FiscalWeeks(DateTime.Today.Year).Last(w => w.week_start_date <= DateTime.Today);
 
+        static string Note(IRenderedComponent<StoreDetails> cut) => cut.FindComponent<CommentsBillingPeriod>().Find("textarea").GetAttribute("value") ?? "";
         static decimal Amount(string shown) => decimal.Parse(shown, NumberStyles.Currency);
 
         /// <summary>
-        /// Picks a file in the upload control, then does what the browser does on Upload: posts it
-        /// to the control's Url and hands the answer to the control.
+        /// Picks a file in the upload control and clicks what starts the upload. The browser's part
+        /// is played here: it posts the picked file to the control's Url the moment Radzen.upload
+        /// is called, and hands the answer to the control if it is still shown.
         /// </summary>
-        async Task Upload(IRenderedComponent<RadzenUpload> upload, string name, int size, Func<Task> clickUpload)
+        async Task Upload(IRenderedComponent<RadzenUpload> upload, string name, int size, Func<Task> start)
         {
+            string answer = null;
+            _ctx.JSInterop.Setup<string>("Radzen.upload", i => answer == null && (answer = Task.Run(async () => await (await _ctx.Stub.CreateClient().PostAsync((string)i.Arguments[1],
+                new MultipartFormDataContent { { new ByteArrayContent(new byte[size]), "file", name } })).Content.ReadAsStringAsync()).Result) != null);
             await upload.InvokeAsync(() => upload.Instance.OnChange(new[] { new PreviewFileInfo { Name = name, Size = size } }));
-            await clickUpload();
-            var answer = await _ctx.Stub.CreateClient().PostAsync(upload.Instance.Url, new MultipartFormDataContent { { new ByteArrayContent(new byte[size]), "file", name } });
-            var raw = await answer.Content.ReadAsStringAsync();
-            await upload.InvokeAsync(() => upload.Instance.OnComplete(raw, false));
+            await start();
+            if (!upload.IsDisposed)
+                await upload.InvokeAsync(() => upload.Instance.OnComplete(answer, false));
         }
 
         [Fact]
@@ -107,12 +111,12 @@ namespace QuanoRia.Royalty.Tests
             _toasts.WaitForAssertion(() => Assert.Contains(SuccessMessages.CommentSaved, _toasts.Markup));
 
             await SwitchWeek(cut, ClosedWeek);
-            cut.WaitForAssertion(() => Assert.Equal("", cut.FindComponent<CommentsBillingPeriod>().Find("textarea").TextContent));
+            cut.WaitForAssertion(() => Assert.Equal("", Note(cut)));
             await SwitchWeek(cut, CurrentWeek);
-            cut.WaitForAssertion(() => Assert.Equal("Closed early on Monday", cut.FindComponent<CommentsBillingPeriod>().Find("textarea").TextContent));
+            cut.WaitForAssertion(() => Assert.Equal("Closed early on Monday", Note(cut)));
 
             var reloaded = _ctx.Render<StoreDetails>(p => p.Add(x => x.brandCode, "NWG").Add(x => x.storeNumber, "105"));
-            reloaded.WaitForAssertion(() => Assert.Equal("Closed early on Monday", reloaded.FindComponent<CommentsBillingPeriod>().Find("textarea").TextContent), TimeSpan.FromSeconds(10));
+            reloaded.WaitForAssertion(() => Assert.Equal("Closed early on Monday", Note(reloaded)), TimeSpan.FromSeconds(10));
         }
 
         [Fact]
@@ -131,13 +135,14 @@ namespace QuanoRia.Royalty.Tests
             _dialogs.Find("input[name=TxtAdjustAmount]").Change("-50");
             Assert.True(_dialogs.Find("input[name=TxtTotalAdjust]").HasAttribute("disabled"));
             var upload = _dialogs.FindComponent<RadzenUpload>();
-            await Upload(upload, "support.pdf", 4096, () => _dialogs.InvokeAsync(() => _dialogs.Find("form").Submit()));
+            await Upload(upload, "support.pdf", 4096, () => _dialogs.Find("form").SubmitAsync());
 
             var saved = Assert.Single(_ctx.Db.Adjustments);
             Assert.Equal((-50m, net - 50m, "support.pdf"), (saved.AdjustmentAmount.Value, saved.TotalAdjustment.Value, _ctx.Db.Files.Single(f => f.BillingPeriodFileId == saved.BillingPeriodFileId).FileName));
             cut.WaitForAssertion(() => Assert.Equal(-50m, Amount(cut.Find("#txtAdjustmentAmount").TextContent)));
             Assert.Equal(net - 50m, Amount(cut.Find("#txtTotalAdjustmentAmount").TextContent));
             cut.WaitForAssertion(() => Assert.Contains("support.pdf", cut.FindComponent<BillingFiles>().Markup));
+            Assert.Contains("support.pdf", cut.FindComponent<AdjustmentHistory>().Markup);
         }
 
         [Fact]
@@ -155,7 +160,7 @@ namespace QuanoRia.Royalty.Tests
             Assert.Contains("$40.00", rows[0]); Assert.Contains("$1,040.00", rows[0]); Assert.Contains("proof.png", rows[0]); Assert.Contains(StatusLabels.AdjustPendingApproval, rows[0]);
             Assert.Contains(StatusLabels.AdjustDenied, rows[1]); Assert.Contains("Receipt missing", rows[1]);
             history.FindAll("button").First(b => b.TextContent.Trim() == "proof.png").Click();
-            Assert.Contains(_ctx.JSInterop.Invocations, i => i.Identifier == "eval" && i.Arguments[0].ToString().Contains("DownloadFile/7`"));
+            history.WaitForAssertion(() => Assert.Contains(_ctx.JSInterop.Invocations, i => i.Identifier == "eval" && i.Arguments[0].ToString().Contains("DownloadFile/7`")), TimeSpan.FromSeconds(2));
         }
 
         [Theory]
@@ -196,9 +201,9 @@ namespace QuanoRia.Royalty.Tests
             var cut = _ctx.Render<StoreAdjustments>(p => p.Add(x => x._totalNetSales, 100m).Add(x => x._store, 2).Add(x => x._year, 2024).Add(x => x._period, 3).Add(x => x._week, 2)
                 .Add(x => x._StoreAdjustmentModel, Db.Clone(_ctx.Db.Adjustments[0])));
             cut.Find("input[name=TxtAdjustAmount]").Change("20");
-            await cut.InvokeAsync(() => cut.Find("form").Submit());
+            await cut.Find("form").SubmitAsync();
 
-            Assert.Equal(2, _ctx.Db.Adjustments.Count);
+            cut.WaitForAssertion(() => Assert.Equal(2, _ctx.Db.Adjustments.Count));
             Assert.Equal(120m, Assert.Single(_ctx.Db.Adjustments, a => a.IsActive).TotalAdjustment);
         }
     }

@@ -370,10 +370,11 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             if (result != null)
             {
                 // A null result, meaning the dialog closed with nothing returned, keeps the
-                // current model. After a result, only the files are reloaded and the sales totals
-                // are not recomputed.
+                // current model. After a result, the files and the adjustment list are reloaded
+                // and the sales totals are not recomputed.
                 _StoreAdjustmentModel = result;
                 await GetFiles();
+                await GetAdjustments();
             }
         }
         private void ShowTooltip(ElementReference elementReference, string text, TooltipOptions options = null) => tooltipService.Open(elementReference, text, options);
