@@ -111,6 +111,8 @@ namespace QuanoRia.Royalty.Client.Pages
             }
             else
             {
+                // A failed save leaves the row pending.
+                adjust.IsApproved = 0;
                 _toastService.ShowWarning(responseSave.Message);
             }
             
@@ -144,6 +146,7 @@ namespace QuanoRia.Royalty.Client.Pages
                 }
                 else
                 {
+                    adjust.IsApproved = 0;
                     _toastService.ShowWarning(responseSave.Message);
                 }
             }
