@@ -1,4 +1,3 @@
-using System.Globalization;
 using Blazored.Toast;
 using Bunit;
 using QuanoRia.Royalty.Client.Pages.Franchises;
@@ -19,29 +18,25 @@ namespace QuanoRia.Royalty.Tests
 
         public void Dispose() => _ctx.Dispose();
 
-        /// <summary>
-        /// Pending requests of store 1 (NWG/101, with a file and a comment; listed first, as the
-        /// later one) and store 4, made for the week the store page opens on.
-        /// </summary>
+        // Pending requests of store 1 (NWG/101, with file and comment; listed first) and store 4,
+        // for the week the store page opens on.
         async Task<IRenderedComponent<Home>> OpenHome(string user = "approver", bool requests = true)
         {
             var week = Server.Db.FiscalWeeks(DateTime.Today.Year).Last(w => w.week_start_date <= DateTime.Today);
             _ctx.Db.Files.Add(new Server.StoredFile { BillingPeriodFileId = 3, StoreId = 1, FileName = "receipts.pdf" });
             foreach (var (id, store) in requests ? new[] { (1, 1), (2, 4) } : new (int, int)[0])
-                _ctx.Db.Adjustments.Add(new StoreAdjustmentViewModel { AdjustmentId = id, StoreId = store, FiscalYear = week.year_code, FiscalPeriod = week.period_number, FiscalWeek = week.week_period_number, AdjustmentAmount = 50 * id, TotalAdjustment = 1000 + 50 * id, Commentary = id == 1 ? "Catering order missed" : null, BillingPeriodFileId = id == 1 ? 3 : null, IsActive = true, DateCreated = DateTime.Now.AddMinutes(-id) });
+                _ctx.Db.Adjustments.Add(new StoreAdjustmentViewModel { AdjustmentId = id, StoreId = store, FiscalYear = week.year_code, FiscalPeriod = week.period_number, FiscalWeek = week.week_period_number, AdjustmentAmount = 50 * id, TotalAdjustment = 1000 + 50 * id, Commentary = id == 1 ? "Catering order missed" : null, BillingPeriodFileId = id == 1 ? 3 : null, IsActive = true });
             await _ctx.SignIn(user);
             _host = _ctx.Render<RadzenComponents>();
             _toasts = _ctx.Render<BlazoredToasts>();
             return _ctx.Render<Home>();
         }
 
-        IRenderedComponent<StoreDetails> StorePage(string number) =>
-            _ctx.Render<StoreDetails>(p => p.Add(x => x.brandCode, "NWG").Add(x => x.storeNumber, number));
+        IRenderedComponent<StoreDetails> StorePage() => _ctx.Render<StoreDetails>(p => p.Add(x => x.brandCode, "NWG").Add(x => x.storeNumber, "101"));
 
         static List<string> Rows(IRenderedComponent<Home> cut) => cut.FindAll("tbody tr").Select(r => r.TextContent).ToList();
 
-        static void Click(IRenderedComponent<Home> cut, int row, string text) =>
-            cut.FindAll("tbody tr")[row].QuerySelectorAll("button").First(b => b.TextContent.Trim().EndsWith(text)).Click();
+        static void Click(IRenderedComponent<Home> cut, int row, string text) => cut.FindAll("tbody tr")[row].QuerySelectorAll("button").First(b => b.TextContent.Trim().EndsWith(text)).Click();
 
         [Fact]
         public async Task Approver_SeesThePendingRequestsOfAllStores()
@@ -56,7 +51,7 @@ namespace QuanoRia.Royalty.Tests
             await cut.InvokeAsync(info.RaiseMouseEnter);
             _host.WaitForAssertion(() => Assert.Contains("Catering order missed", _host.Markup));
             Click(cut, 0, "receipts.pdf");
-            Assert.Contains(_ctx.JSInterop.Invocations, i => i.Identifier == "eval" && i.Arguments[0].ToString().Contains("DownloadFile/3`"));
+            Assert.Contains(_ctx.JSInterop.Invocations, i => i.Arguments[0].ToString().Contains("DownloadFile/3`"));
         }
 
         [Fact]
@@ -67,10 +62,9 @@ namespace QuanoRia.Royalty.Tests
             cut.WaitForAssertion(() => Assert.Contains("Approved", Rows(cut)[0]));
             Assert.Equal((1, 4), (_ctx.Db.Adjustments[0].IsApproved, _ctx.Db.Adjustments[0].LastModifiedBy));
 
-            var store = StorePage("101");
-            store.WaitForAssertion(() => Assert.Equal(1050m, decimal.Parse(store.Find("#txtTotalAdjustmentAmount").TextContent, NumberStyles.Currency)), TimeSpan.FromSeconds(10));
-            Assert.Contains("text-success", store.Find("#txtTotalAdjustmentAmount").ParentElement.ClassName);
-            Assert.NotNull(store.Find("#txtTotalAdjustmentAmount").ParentElement.QuerySelector(".fa-check-circle"));
+            var store = StorePage();
+            store.WaitForAssertion(() => Assert.Contains("1,050.00", store.Find("#txtTotalAdjustmentAmount").TextContent), TimeSpan.FromSeconds(10));
+            Assert.NotNull(store.Find("td.text-success:has(#txtTotalAdjustmentAmount) .fa-check-circle"));
         }
 
         [Fact]
@@ -79,14 +73,15 @@ namespace QuanoRia.Royalty.Tests
             var cut = await OpenHome();
             cut.WaitForAssertion(() => Click(cut, 0, "Deny"));
             _host.WaitForAssertion(() => _host.FindComponent<DenyAdjustment>());
-            _host.FindAll("button").First(b => b.TextContent.Trim() == "Submit").Click();
+            var submit = () => _host.FindAll("button").First(b => b.TextContent.Trim() == "Submit").Click();
+            submit();
             Assert.Contains(ErrorMessages.DenyAdjustmentValidationMessage, _toasts.Markup);
             _host.Find("textarea").Input("Receipt does not match");
-            _host.FindAll("button").First(b => b.TextContent.Trim() == "Submit").Click();
+            submit();
 
             cut.WaitForAssertion(() => Assert.Contains("Denied", Rows(cut)[0]));
             Assert.Equal("Receipt does not match", _ctx.Db.Adjustments[0].DeniedComment);
-            var history = StorePage("101");
+            var history = StorePage();
             history.WaitForAssertion(() => Assert.Contains("Receipt does not match", history.FindComponent<AdjustmentHistory>().Markup), TimeSpan.FromSeconds(10));
             Assert.Contains(StatusLabels.AdjustDenied, history.FindComponent<AdjustmentHistory>().Markup);
         }

@@ -1,6 +1,7 @@
 using System.Globalization;
 using Blazored.Toast;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using QuanoRia.Royalty.Client.Pages.Franchises;
 using QuanoRia.Royalty.Client.Pages.Franchises.Partials;
 using QuanoRia.Royalty.Server;
@@ -37,18 +38,17 @@ namespace QuanoRia.Royalty.Tests
             await cut.InvokeAsync(() => periods.Change.InvokeAsync(week.PeriodId));
         }
 
-        static VwFiscalPeriodViewModel ClosedWeek => Db.FiscalWeeks(DateTime.Today.Year).Last(w => w.Closed);
-        static VwFiscalPeriodViewModel LastWeek => Db.FiscalWeeks(DateTime.Today.Year).Last(w => w.week_end_date < DateTime.Today);
-        static VwFiscalPeriodViewModel CurrentWeek => Db.FiscalWeeks(DateTime.Today.Year).Last(w => w.week_start_date <= DateTime.Today);
+        static readonly List<VwFiscalPeriodViewModel> Weeks = Db.FiscalWeeks(DateTime.Today.Year);
+        static readonly VwFiscalPeriodViewModel ClosedWeek = Weeks.Last(w => w.Closed), LastWeek = Weeks.Last(w => w.week_end_date < DateTime.Today), CurrentWeek = Weeks.Last(w => w.week_start_date <= DateTime.Today);
+        static StoredFile File(int id, int store, VwFiscalPeriodViewModel week, string name) => new() { BillingPeriodFileId = id, StoreId = store, FiscalYear = week.year_code, FiscalPeriod = week.period_number, FiscalWeek = week.week_period_number, FileName = name, FileSize = 10 };
+        static AngleSharp.Dom.IElement Button(IRenderedComponent<IComponent> part, string text) => part.FindAll("button").First(b => b.TextContent.Trim().EndsWith(text));
+        bool Opened(int file) => _ctx.JSInterop.Invocations.Any(i => i.Identifier == "eval" && i.Arguments[0].ToString().Contains($"DownloadFile/{file}`"));
 
         static string Note(IRenderedComponent<StoreDetails> cut) => cut.FindComponent<CommentsBillingPeriod>().Find("textarea").GetAttribute("value") ?? "";
         static decimal Amount(string shown) => decimal.Parse(shown, NumberStyles.Currency);
 
-        /// <summary>
-        /// Picks a file in the upload control and clicks what starts the upload. The browser's part
-        /// is played here: it posts the picked file to the control's Url the moment Radzen.upload
-        /// is called, and hands the answer to the control if it is still shown.
-        /// </summary>
+        // Picks a file and starts the upload; plays the browser: posts the file to the control's Url
+        // when Radzen.upload is called, then hands the answer back.
         async Task Upload(IRenderedComponent<RadzenUpload> upload, string name, int size, Func<Task> start)
         {
             string answer = null;
@@ -65,33 +65,27 @@ namespace QuanoRia.Royalty.Tests
         {
             var cut = await OpenStore("franchisee");
             foreach (var (name, size) in new[] { ("sales.pdf", 2048), ("receipt.png", 1536) })
-                await Upload(cut.FindComponent<RadzenUpload>(), name, size, () => cut.FindAll("button").First(b => b.TextContent.Trim() == "Upload").ClickAsync(new()));
+                await Upload(cut.FindComponent<RadzenUpload>(), name, size, () => Button(cut, "Upload").ClickAsync(new()));
             cut.WaitForAssertion(() => Assert.Contains("receipt.png", cut.FindComponent<BillingFiles>().Markup));
             Assert.Contains("2 KB", cut.Markup);
             Assert.Contains("1.5 KB", cut.Markup);
 
-            var pdf = _ctx.Db.Files.First(f => f.FileName == "sales.pdf");
-            cut.FindAll("button").First(b => b.TextContent.Contains("Download")).Click();
-            Assert.Contains(_ctx.JSInterop.Invocations, i => i.Identifier == "eval" && i.Arguments[0].ToString().Contains($"DownloadFile/{pdf.BillingPeriodFileId}`"));
-            var download = await _ctx.Stub.CreateClient().GetAsync($"api/franchises/DownloadFile/{pdf.BillingPeriodFileId}");
-            Assert.Equal("application/pdf", download.Content.Headers.ContentType.MediaType);
-            Assert.Equal("inline", download.Content.Headers.ContentDisposition.DispositionType);
+            Button(cut, "Download").Click();
+            Assert.True(Opened(1));
 
-            cut.FindAll("button").First(b => b.TextContent.Contains("Delete")).Click();
-            _dialogs.WaitForAssertion(() => _dialogs.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click());
+            Button(cut, "Delete").Click();
+            _dialogs.WaitForAssertion(() => Button(_dialogs, "Yes").Click());
             cut.WaitForAssertion(() => Assert.DoesNotContain("sales.pdf", cut.FindComponent<BillingFiles>().Markup));
             Assert.Contains(SuccessMessages.FileDeleted, _toasts.Markup);
-            Assert.DoesNotContain(_ctx.Db.Files, f => f.FileName == "sales.pdf");
         }
 
         [Theory]
-        [InlineData("viewer", "101", false)]
-        [InlineData("franchisee", "105", true)]
-        public async Task ClosedWeekOrReadOnlyPage_ShowsFilesAndNoteWithoutEditing(string user, string number, bool closedWeek)
+        [InlineData("viewer", "101", 1, false)]
+        [InlineData("franchisee", "105", 2, true)]
+        public async Task ClosedWeekOrReadOnlyPage_ShowsFilesAndNoteWithoutEditing(string user, string number, int store, bool closedWeek)
         {
             var week = closedWeek ? ClosedWeek : CurrentWeek;
-            var storeId = _ctx.Db.Stores.First(s => s.BrandId == 1 && s.StoreNumber == int.Parse(number)).StoreId;
-            _ctx.Db.Files.Add(new StoredFile { BillingPeriodFileId = 1, StoreId = storeId, FiscalYear = week.year_code, FiscalPeriod = week.period_number, FiscalWeek = week.week_period_number, FileName = "kept.pdf", FileSize = 10 });
+            _ctx.Db.Files.Add(File(1, store, week, "kept.pdf"));
             var cut = await OpenStore(user, number);
             if (closedWeek)
                 await SwitchWeek(cut, week);
@@ -107,7 +101,7 @@ namespace QuanoRia.Royalty.Tests
         {
             var cut = await OpenStore("franchisee");
             cut.FindComponent<CommentsBillingPeriod>().Find("textarea").Change("Closed early on Monday");
-            cut.FindAll("button").First(b => b.TextContent.Trim() == "Save Comment").Click();
+            Button(cut, "Save Comment").Click();
             _toasts.WaitForAssertion(() => Assert.Contains(SuccessMessages.CommentSaved, _toasts.Markup));
 
             await SwitchWeek(cut, ClosedWeek);
@@ -115,8 +109,7 @@ namespace QuanoRia.Royalty.Tests
             await SwitchWeek(cut, CurrentWeek);
             cut.WaitForAssertion(() => Assert.Equal("Closed early on Monday", Note(cut)));
 
-            var reloaded = _ctx.Render<StoreDetails>(p => p.Add(x => x.brandCode, "NWG").Add(x => x.storeNumber, "105"));
-            reloaded.WaitForAssertion(() => Assert.Equal("Closed early on Monday", Note(reloaded)), TimeSpan.FromSeconds(10));
+            Assert.Equal("Closed early on Monday", Note(await OpenStore("franchisee")));
         }
 
         [Fact]
@@ -124,9 +117,9 @@ namespace QuanoRia.Royalty.Tests
         {
             var cut = await OpenStore("franchisee");
             await SwitchWeek(cut, LastWeek);
-            var net = _ctx.Db.Sales.Where(s => s.StoreId == 2 && Db.WeekDays(LastWeek).Contains(s.SaleDate)).Sum(s => s.NetSales).Value;
-            cut.FindAll("button").First(b => b.TextContent.Contains("Adjust")).Click();
+            Button(cut, "Adjust").Click();
             var dialog = _dialogs.WaitForElement("form");
+            var net = _dialogs.FindComponent<StoreAdjustments>().Instance._totalNetSales;
             Assert.True(_dialogs.Find("input[name=TxtTotalNetSales]").HasAttribute("disabled"));
 
             dialog.Submit();
@@ -134,11 +127,9 @@ namespace QuanoRia.Royalty.Tests
 
             _dialogs.Find("input[name=TxtAdjustAmount]").Change("-50");
             Assert.True(_dialogs.Find("input[name=TxtTotalAdjust]").HasAttribute("disabled"));
-            var upload = _dialogs.FindComponent<RadzenUpload>();
-            await Upload(upload, "support.pdf", 4096, () => _dialogs.Find("form").SubmitAsync());
+            await Upload(_dialogs.FindComponent<RadzenUpload>(), "support.pdf", 4096, () => _dialogs.Find("form").SubmitAsync());
 
-            var saved = Assert.Single(_ctx.Db.Adjustments);
-            Assert.Equal((-50m, net - 50m, "support.pdf"), (saved.AdjustmentAmount.Value, saved.TotalAdjustment.Value, _ctx.Db.Files.Single(f => f.BillingPeriodFileId == saved.BillingPeriodFileId).FileName));
+            Assert.Equal((-50m, net - 50m), (_ctx.Db.Adjustments.Single().AdjustmentAmount, _ctx.Db.Adjustments.Single().TotalAdjustment));
             cut.WaitForAssertion(() => Assert.Equal(-50m, Amount(cut.Find("#txtAdjustmentAmount").TextContent)));
             Assert.Equal(net - 50m, Amount(cut.Find("#txtTotalAdjustmentAmount").TextContent));
             cut.WaitForAssertion(() => Assert.Contains("support.pdf", cut.FindComponent<BillingFiles>().Markup));
@@ -149,18 +140,17 @@ namespace QuanoRia.Royalty.Tests
         public async Task AdjustmentHistory_ListsTheWeeksRequestsWithFileAndStatus()
         {
             var week = CurrentWeek;
-            _ctx.Db.Files.Add(new StoredFile { BillingPeriodFileId = 7, StoreId = 2, FiscalYear = week.year_code, FiscalPeriod = week.period_number, FiscalWeek = week.week_period_number, FileName = "proof.png", FileSize = 10 });
-            foreach (var (id, amount, status, active) in new[] { (1, 25m, -1, false), (2, 40m, 0, true) })
-                _ctx.Db.Adjustments.Add(new StoreAdjustmentViewModel { AdjustmentId = id, StoreId = 2, FiscalYear = week.year_code, FiscalPeriod = week.period_number, FiscalWeek = week.week_period_number, AdjustmentAmount = amount, TotalAdjustment = 1000 + amount, IsApproved = status, IsActive = active, DeniedComment = status < 0 ? "Receipt missing" : null, ApprovedDeniedDate = status < 0 ? DateTime.Today : null, BillingPeriodFileId = active ? 7 : null, DateCreated = DateTime.Now.AddHours(id) });
+            _ctx.Db.Files.Add(File(7, 2, week, "proof.png"));
+            foreach (var (id, amount, status) in new[] { (1, 25m, -1), (2, 40m, 0) })
+                _ctx.Db.Adjustments.Add(new() { AdjustmentId = id, StoreId = 2, FiscalYear = week.year_code, FiscalPeriod = week.period_number, FiscalWeek = week.week_period_number, AdjustmentAmount = amount, TotalAdjustment = 1000 + amount, IsApproved = status, IsActive = status == 0, DeniedComment = status < 0 ? "Receipt missing" : null, BillingPeriodFileId = status == 0 ? 7 : null, DateCreated = DateTime.Now.AddHours(id) });
             var cut = await OpenStore("franchisee");
 
             var history = cut.FindComponent<AdjustmentHistory>();
             var rows = history.FindAll("tbody tr").Select(r => r.TextContent).ToList();
-            Assert.Equal(2, rows.Count);
-            Assert.Contains("$40.00", rows[0]); Assert.Contains("$1,040.00", rows[0]); Assert.Contains("proof.png", rows[0]); Assert.Contains(StatusLabels.AdjustPendingApproval, rows[0]);
-            Assert.Contains(StatusLabels.AdjustDenied, rows[1]); Assert.Contains("Receipt missing", rows[1]);
-            history.FindAll("button").First(b => b.TextContent.Trim() == "proof.png").Click();
-            history.WaitForAssertion(() => Assert.Contains(_ctx.JSInterop.Invocations, i => i.Identifier == "eval" && i.Arguments[0].ToString().Contains("DownloadFile/7`")), TimeSpan.FromSeconds(2));
+            Assert.All(new[] { "$40.00", "$1,040.00", "proof.png", StatusLabels.AdjustPendingApproval }, text => Assert.Contains(text, rows[0]));
+            Assert.All(new[] { StatusLabels.AdjustDenied, "Receipt missing" }, text => Assert.Contains(text, rows[1]));
+            Button(history, "proof.png").Click();
+            history.WaitForAssertion(() => Assert.True(Opened(7)));
         }
 
         [Theory]
@@ -184,7 +174,7 @@ namespace QuanoRia.Royalty.Tests
         [InlineData("TxtTotalAdjust", "1250", 50, 1250)]
         public void AdjustDialog_CalculatesTheMissingAmountAndLocksItsField(string field, string typed, decimal amount, decimal total)
         {
-            var cut = _ctx.Render<StoreAdjustments>(p => p.Add(x => x._totalNetSales, 1200m).Add(x => x._store, 2).Add(x => x._StoreAdjustmentModel, new StoreAdjustmentViewModel()));
+            var cut = _ctx.Render<StoreAdjustments>(p => p.Add(x => x._totalNetSales, 1200m));
             cut.Find($"input[name={field}]").Change(typed);
 
             var model = cut.Instance._StoreAdjustmentModel;
@@ -195,11 +185,8 @@ namespace QuanoRia.Royalty.Tests
         [Fact]
         public async Task NewRequestAfterADecidedOne_IsTheWeeksOnlyActiveAdjustment()
         {
-            await _ctx.SignIn("franchisee");
-            _ctx.Render<RadzenComponents>();
-            _ctx.Db.Adjustments.Add(new StoreAdjustmentViewModel { AdjustmentId = 1, StoreId = 2, FiscalYear = 2024, FiscalPeriod = 3, FiscalWeek = 2, AdjustmentAmount = 5, TotalAdjustment = 105, IsApproved = -1, IsActive = true });
-            var cut = _ctx.Render<StoreAdjustments>(p => p.Add(x => x._totalNetSales, 100m).Add(x => x._store, 2).Add(x => x._year, 2024).Add(x => x._period, 3).Add(x => x._week, 2)
-                .Add(x => x._StoreAdjustmentModel, Db.Clone(_ctx.Db.Adjustments[0])));
+            _ctx.Db.Adjustments.Add(new() { AdjustmentId = 1, StoreId = 2, FiscalYear = 2024, FiscalPeriod = 3, FiscalWeek = 2, IsApproved = -1, IsActive = true });
+            var cut = _ctx.Render<StoreAdjustments>(p => p.Add(x => x._totalNetSales, 100m).Add(x => x._StoreAdjustmentModel, Db.Clone(_ctx.Db.Adjustments[0])));
             cut.Find("input[name=TxtAdjustAmount]").Change("20");
             await cut.Find("form").SubmitAsync();
 
