@@ -173,9 +173,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             _request.week = _fiscalPeriod.week_period_number;
             _request.period = _fiscalPeriod.period_number;
             await GetSales();
-            // Files are looked up by StoreNumber, while sales, comments and adjustments use
-            // StoreId.
-            _requestFiles.store = store.StoreNumber;
+            _requestFiles.store = store.StoreId;
             _requestFiles.year = _fiscalPeriod.year_code;
             _requestFiles.period = _fiscalPeriod.period_number;
             _requestFiles.week = _fiscalPeriod.week_period_number;
@@ -376,10 +374,11 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             if (result != null)
             {
                 // A null result, meaning the dialog closed with nothing returned, keeps the
-                // current model. After a result, only the files are reloaded and the sales totals
-                // are not recomputed.
+                // current model. After a result, the files and the adjustment list are reloaded
+                // and the sales totals are not recomputed.
                 _StoreAdjustmentModel = result;
                 await GetFiles();
+                await GetAdjustments();
             }
         }
         private void ShowTooltip(ElementReference elementReference, string text, TooltipOptions options = null) => tooltipService.Open(elementReference, text, options);
