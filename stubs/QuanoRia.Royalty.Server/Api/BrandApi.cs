@@ -52,14 +52,14 @@ namespace QuanoRia.Royalty.Server.Api
             app.MapGet(SalesEndPoints.ExportBrandToExcel, (Db db, string brandcode, int year, int period, int week) =>
             {
                 var days = WeekDays(year, period, week);
-                return Workbook($"BrandSales_{brandcode}_{year}-{period}-{week}.xlsx", "Brand sales",
+                return Excel.Workbook($"BrandSales_{brandcode}_{year}-{period}-{week}.xlsx", "Brand sales",
                     ["Store Number", "Store Code", "Store Name", "Sale Date", "Net Sales", "Total Checks"],
                     BrandStores(db, brandcode).SelectMany(s => db.Sales.Where(d => d.StoreId == s.StoreId && days.Contains(d.SaleDate.Date)).OrderBy(d => d.SaleDate)
                         .Select(d => new XLCellValue[] { s.StoreNumber, s.StoreCode, s.StoreName, d.SaleDate.Date, d.NetSales, d.TotalChecks })));
             });
 
             app.MapGet(SalesEndPoints.ExportBrandSummarizedToExcel, (Db db, string brandcode, int year, int period, int week) =>
-                Workbook($"BrandSalesSummarized_{brandcode}_{year}-{period}-{week}.xlsx", "Brand sales by store",
+                Excel.Workbook($"BrandSalesSummarized_{brandcode}_{year}-{period}-{week}.xlsx", "Brand sales by store",
                     ["Store Number", "Store Code", "Store Name", "Billing Frequency", "Country", "Total Net Sales", "Adj. by Diff", "Adj. by Total", "Final Total"],
                     BrandStores(db, brandcode).Select(s =>
                     {
@@ -87,26 +87,6 @@ namespace QuanoRia.Royalty.Server.Api
         {
             var days = WeekDays(year, period, week);
             return db.Sales.Where(s => s.StoreId == store && days.Contains(s.SaleDate.Date)).Sum(s => s.NetSales ?? 0);
-        }
-
-        private static IResult Workbook(string fileName, string sheetName, string[] header, IEnumerable<XLCellValue[]> rows)
-        {
-            using var workbook = new XLWorkbook();
-            var sheet = workbook.AddWorksheet(sheetName);
-            for (var c = 0; c < header.Length; c++)
-                sheet.Cell(1, c + 1).Value = header[c];
-            var row = 2;
-            foreach (var values in rows)
-            {
-                for (var c = 0; c < values.Length; c++)
-                    sheet.Cell(row, c + 1).Value = values[c];
-                row++;
-            }
-            sheet.Row(1).Style.Font.Bold = true;
-            sheet.Columns().AdjustToContents();
-            using var stream = new MemoryStream();
-            workbook.SaveAs(stream);
-            return Results.File(stream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", fileName);
         }
     }
 }

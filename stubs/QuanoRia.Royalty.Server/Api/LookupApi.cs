@@ -70,32 +70,11 @@ namespace QuanoRia.Royalty.Server.Api
                 var brand = db.Brands.FirstOrDefault(b => string.Equals(b.BrandCode, brandCode, StringComparison.OrdinalIgnoreCase));
                 if (brand == null)
                     return Results.NotFound($"The brand '{brandCode}' was not found.");
-                using var workbook = new XLWorkbook();
-                var sheet = workbook.AddWorksheet("Users by store");
-                string[] header = ["Store Number", "Store Code", "Store Name", "User Name", "First Name", "Last Name", "Email"];
-                for (var c = 0; c < header.Length; c++)
-                    sheet.Cell(1, c + 1).Value = header[c];
-                var row = 2;
-                foreach (var store in db.Stores.Where(s => s.BrandId == brand.BrandId).OrderBy(s => s.StoreNumber))
-                {
-                    var users = UsersOf(db, [store]);
-                    foreach (var user in users.Count == 0 ? [null] : users)
-                    {
-                        sheet.Cell(row, 1).Value = store.StoreNumber;
-                        sheet.Cell(row, 2).Value = store.StoreCode;
-                        sheet.Cell(row, 3).Value = store.StoreName;
-                        sheet.Cell(row, 4).Value = user?.Username;
-                        sheet.Cell(row, 5).Value = user?.FirstName;
-                        sheet.Cell(row, 6).Value = user?.LastName;
-                        sheet.Cell(row, 7).Value = user?.Email;
-                        row++;
-                    }
-                }
-                sheet.Row(1).Style.Font.Bold = true;
-                sheet.Columns().AdjustToContents();
-                using var stream = new MemoryStream();
-                workbook.SaveAs(stream);
-                return Results.File(stream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", $"UsersStore_{brand.BrandCode}.xlsx");
+                return Excel.Workbook($"UsersStore_{brand.BrandCode}.xlsx", "Users by store",
+                    ["Store Number", "Store Code", "Store Name", "User Name", "First Name", "Last Name", "Email"],
+                    db.Stores.Where(s => s.BrandId == brand.BrandId).OrderBy(s => s.StoreNumber)
+                        .SelectMany(store => UsersOf(db, [store]) is { Count: > 0 } users ? users.Select(user => (Store: store, User: user)) : [(Store: store, User: (UserViewModel)null)])
+                        .Select(r => new XLCellValue[] { r.Store.StoreNumber, r.Store.StoreCode, r.Store.StoreName, r.User?.Username, r.User?.FirstName, r.User?.LastName, r.User?.Email }));
             });
         }
 

@@ -50,18 +50,8 @@ namespace QuanoRia.Royalty.Server.Api
             app.MapGet(SalesEndPoints.ExportToExcel, (Db db, int store, int year, int period, int week) =>
             {
                 var code = db.Stores.FirstOrDefault(s => s.StoreId == store)?.StoreCode ?? store.ToString();
-                using var book = new XLWorkbook();
-                var sheet = book.Worksheets.Add("Sales");
-                sheet.Cell(1, 1).InsertData(new[] { new object[] { "Store", "Sales Date", "Net Sales", "Check Count", "Reason" } });
-                sheet.Cell(2, 1).InsertData(WeekSales(db, store, year, period, week)
-                    .Select(s => new object[] { code, s.SaleDate, s.NetSales, s.TotalChecks, s.ReasonCode }));
-                sheet.Column(2).Style.DateFormat.Format = "MM/dd/yyyy";
-                sheet.Column(3).Style.NumberFormat.Format = "0.00";
-                sheet.Row(1).Style.Font.Bold = true;
-                sheet.Columns().AdjustToContents();
-                using var stream = new MemoryStream();
-                book.SaveAs(stream);
-                return Results.File(stream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", $"Sales_{code}_FY{year}_P{period}_W{week}.xlsx");
+                return Excel.Workbook($"Sales_{code}_FY{year}_P{period}_W{week}.xlsx", "Sales", ["Store", "Sales Date", "Net Sales", "Check Count", "Reason"],
+                    WeekSales(db, store, year, period, week).Select(s => new XLCellValue[] { code, s.SaleDate, s.NetSales, s.TotalChecks, s.ReasonCode }));
             });
         }
 
