@@ -142,6 +142,12 @@ namespace QuanoRia.Royalty.Server
         public static List<DateTime> WeekDays(VwFiscalPeriodViewModel week) =>
             Enumerable.Range(0, 7).Select(i => week.week_start_date.AddDays(i)).ToList();
 
+        /// <summary>
+        /// The days of a fiscal week, or none for a week the calendar does not have.
+        /// </summary>
+        public static List<DateTime> WeekDays(int year, int period, int week) =>
+            FiscalWeek(year, period, week) is { } fiscalWeek ? WeekDays(fiscalWeek) : new();
+
         public int NextId<T>(List<T> list, Func<T, int> id) => list.Count == 0 ? 1 : list.Max(id) + 1;
 
         public static T Clone<T>(T value) => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value));

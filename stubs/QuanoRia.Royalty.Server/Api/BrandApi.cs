@@ -51,7 +51,7 @@ namespace QuanoRia.Royalty.Server.Api
             // Both exports hold every store of the brand: the download carries no user.
             app.MapGet(SalesEndPoints.ExportBrandToExcel, (Db db, string brandcode, int year, int period, int week) =>
             {
-                var days = WeekDays(year, period, week);
+                var days = Db.WeekDays(year, period, week);
                 return Excel.Workbook($"BrandSales_{brandcode}_{year}-{period}-{week}.xlsx", "Brand sales",
                     ["Store Number", "Store Code", "Store Name", "Sale Date", "Net Sales", "Total Checks"],
                     BrandStores(db, brandcode).SelectMany(s => db.Sales.Where(d => d.StoreId == s.StoreId && days.Contains(d.SaleDate.Date)).OrderBy(d => d.SaleDate)
@@ -77,15 +77,9 @@ namespace QuanoRia.Royalty.Server.Api
             return db.Stores.Where(s => s.BrandId == brand?.BrandId).OrderBy(s => s.StoreNumber).ToList();
         }
 
-        private static List<DateTime> WeekDays(int year, int period, int week)
-        {
-            var fiscalWeek = Db.FiscalWeek(year, period, week);
-            return fiscalWeek == null ? [] : Db.WeekDays(fiscalWeek);
-        }
-
         private static decimal? WeekNetSales(Db db, int store, int year, int period, int week)
         {
-            var days = WeekDays(year, period, week);
+            var days = Db.WeekDays(year, period, week);
             return db.Sales.Where(s => s.StoreId == store && days.Contains(s.SaleDate.Date)).Sum(s => s.NetSales ?? 0);
         }
     }

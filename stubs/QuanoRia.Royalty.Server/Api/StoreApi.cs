@@ -60,10 +60,7 @@ namespace QuanoRia.Royalty.Server.Api
         /// </summary>
         private static List<UnitSalesViewModel> WeekSales(Db db, int store, int year, int period, int week)
         {
-            var fiscalWeek = Db.FiscalWeek(year, period, week);
-            if (fiscalWeek == null)
-                return new();
-            return Db.WeekDays(fiscalWeek).Select(day =>
+            return Db.WeekDays(year, period, week).Select(day =>
             {
                 var saved = db.Sales.FirstOrDefault(s => s.StoreId == store && s.SaleDate.Date == day);
                 var row = saved == null ? new UnitSalesViewModel { StoreId = store, SaleDate = day, ReasonCode = "" } : Db.Clone(saved);
