@@ -43,7 +43,7 @@ namespace QuanoRia.Royalty.Tests
         }
 
         private void Expand(string brand) =>
-            _dialog.FindAll("tbody tr").First(r => r.TextContent.Contains(brand)).QuerySelector("a[aria-label='Expand child item']").Click();
+            _dialog.FindAll("tbody tr").First(r => r.TextContent.Contains(brand)).QuerySelector("[aria-label='Expand child item']").Click();
 
         public void Dispose() => _ctx.Dispose();
 
@@ -113,9 +113,7 @@ namespace QuanoRia.Royalty.Tests
             Assert.Equal(new[] { 1, 2, 3, 4 }, StoresOf(9));
         }
 
-        // Picking a store throws in Radzen.Blazor 4.32.7: it needs System.Linq.Dynamic.Core 1.3.7, which the registry
-        // does not serve, and the 1.6.2 it gets no longer has the setter Radzen calls (MissingMethodException).
-        [Fact(Skip = "Radzen.Blazor 4.32.7 cannot run with the System.Linq.Dynamic.Core the registry serves")]
+        [Fact]
         public async Task PickedBrandAndStoresAreAddedAndShown()
         {
             AddLocalUser();

@@ -65,6 +65,18 @@ namespace QuanoRia.Royalty.Tests
         }
 
         [Fact]
+        public async Task TypingInTheStoreNameFilterNarrowsTheRowsAndClearingItBringsThemBack()
+        {
+            var (ctx, page, _) = await Open();
+            using var _ = ctx;
+            page.WaitForAssertion(() => Assert.Equal(2, GridRows(page).Count), T);
+            page.Find("input[aria-label^='Store Name filter']").Change("lake");
+            page.WaitForAssertion(() => Assert.Equal(["Lakeside"], GridRows(page).Select(r => r[0])), T);
+            page.Find("input[aria-label^='Store Name filter']").Change("");
+            page.WaitForAssertion(() => Assert.Equal(2, GridRows(page).Count), T);
+        }
+
+        [Fact]
         public async Task ABrandTheUserMayNotSeeSendsTheUserHome()
         {
             using var ctx = new AppContext();

@@ -110,7 +110,7 @@ public partial class StoreSalesEntry
             if (LstInvalidDate.Count() > 0)
             {
                 var BuildDates = BuildInvalidDates(LstInvalidDate);                
-                var resultConfirm = await _dialogService.Confirm($"The following dates are incomplete {BuildDates} Are you sure to continue?", "Sales Entry"
+                var resultConfirm = await _dialogService.Confirm(b => b.AddMarkupContent(0, $"The following dates are incomplete {BuildDates} Are you sure to continue?"), "Sales Entry"
                             , new ConfirmOptions() { OkButtonText = "Yes", CancelButtonText = "No" });
 
                 // A dismissed dialog gives null, which counts as No, so nothing is saved.
