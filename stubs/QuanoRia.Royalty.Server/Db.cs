@@ -38,7 +38,12 @@ namespace QuanoRia.Royalty.Server
         public List<CommentsBillingPeriodViewModel> Comments { get; set; } = new();
         public List<StoreAdjustmentViewModel> Adjustments { get; set; } = new();
 
-        public static DateTime Today => DateTime.Today;
+        static readonly AsyncLocal<DateTime?> movedToday = new();
+
+        /// <summary>
+        /// The real date. Only a test moves it, for its own calls alone.
+        /// </summary>
+        public static DateTime Today { get => movedToday.Value ?? DateTime.Today; set => movedToday.Value = value; }
 
         /// <summary>
         /// Loads the seed and fills daily sales by rule for every store from the start of last

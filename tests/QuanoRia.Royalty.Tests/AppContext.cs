@@ -23,9 +23,17 @@ namespace QuanoRia.Royalty.Tests
         public InMemoryLocalStorage Storage { get; } = new();
         public Db Db => Stub.Services.GetRequiredService<Db>();
 
+        /// <summary>
+        /// Today, or in a year's first weeks the first day with four of its weeks begun, the oldest
+        /// closed. Tests that need past and closed weeks set it as the stand-in's Db.Today; the
+        /// client keeps the real date.
+        /// </summary>
+        public static readonly DateTime DayWithPastWeeks = new[] { DateTime.Today, Db.FiscalYearStart(DateTime.Today.Year).AddDays(23) }.Max();
+
         public AppContext()
         {
             DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+            Stub.Server.PreserveExecutionContext = true;
             JSInterop.Mode = JSRuntimeMode.Loose;
             Services.RemoveAll<IAuthorizationService>();
             Services.RemoveAll<IAuthorizationPolicyProvider>();

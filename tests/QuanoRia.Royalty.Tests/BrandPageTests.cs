@@ -16,6 +16,8 @@ namespace QuanoRia.Royalty.Tests
 {
     public class BrandPageTests
     {
+        public BrandPageTests() => Db.Today = AppContext.DayWithPastWeeks;
+
         private static async Task<(AppContext ctx, IRenderedComponent<BrandDetails> page, IRenderedComponent<ContainerFragment> host)> Open(string user = "franchisee", string brand = "NWG")
         {
             var ctx = new AppContext();
@@ -57,7 +59,7 @@ namespace QuanoRia.Royalty.Tests
             var weeks = ctx.Db.OfferedWeeks(Db.Today.Year, [1]);
             var week = weeks[0];
             Assert.Equal(weeks.Count, page.FindAll("li.rz-dropdown-item").Count);
-            Assert.Contains("- Closed", page.FindAll("li.rz-dropdown-item")[3].TextContent);
+            Assert.Equal(weeks[3].week_end_date < DateTime.Today, page.FindAll("li.rz-dropdown-item")[3].TextContent.Contains("- Closed"));
             Assert.Equal(week.PeriodId, page.FindComponent<RadzenDropDown<string>>().Instance.Value);
             var rows = GridRows(page);
             Assert.Equal(["Downtown", "Weekly", "USA", Money(WeekNet(ctx.Db, 1, week)), "", "", Money(WeekNet(ctx.Db, 1, week))], rows[0]);
@@ -172,7 +174,7 @@ namespace QuanoRia.Royalty.Tests
             Click(host, "Cancel");
             host.WaitForAssertion(() => Assert.Empty(host.FindAll("form")), T);
             Assert.Empty(ctx.Db.Adjustments);
-            Assert.Equal(before, GridRows(page));
+            page.WaitForAssertion(() => Assert.Equal(before, GridRows(page)), T);
         }
 
         [Theory]

@@ -28,17 +28,19 @@ namespace QuanoRia.Royalty.Tests
         private static IRenderedComponent<StoreDetails> Open(AppContext ctx, string brand = "NWG", string number = "101")
         {
             var cut = ctx.Render<StoreDetails>(p => p.Add(x => x.brandCode, brand).Add(x => x.storeNumber, number));
-            cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("#frmSales, #history")), Wait);
+            // The entry form is ready once its reasons (and the user) have loaded.
+            cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("#frmSales optgroup, #history")), Wait);
             return cut;
         }
 
-        private static VwFiscalPeriodViewModel Week(int back) => Db.FiscalWeeks(Today.Year).Where(w => w.week_start_date <= Today).OrderByDescending(w => w.week_start_date).ElementAt(back);
+        private static VwFiscalPeriodViewModel Week(int back) => Db.FiscalWeeks(Today.Year).Where(w => w.week_start_date <= Db.Today).OrderByDescending(w => w.week_start_date).ElementAt(back);
 
         private static string Key(DateTime day) => day.ToString("MM_dd_yyyy");
 
         [Fact]
         public async Task OpenStoreShowsStoreAndItsPeriodsNewestFirstWithTheFirstLoaded()
         {
+            Db.Today = AppContext.DayWithPastWeeks;
             using var ctx = await As("franchisee");
             ctx.Db.Sales.RemoveAll(s => s.StoreId == 1 && s.SaleDate == Week(1).week_start_date);
             var cut = Open(ctx);
@@ -47,8 +49,8 @@ namespace QuanoRia.Royalty.Tests
             Assert.Contains("Northwind Foods LLC", cut.Markup);
             var items = cut.FindAll("li.rz-dropdown-item").Select(i => i.TextContent.Trim()).ToList();
             Assert.Equal(ctx.Db.OfferedWeeks(Today.Year, new[] { 1 }).Select(w => w.PeriodName), items.Select(i => i.Split(")")[0] + ")"));
-            Assert.Contains("Locked!", items[1]);
-            Assert.All(items.Skip(2).Where((_, i) => Week(i + 2).Closed), i => Assert.EndsWith("- Closed", i));
+            Assert.Equal(Week(1).week_end_date < Today, items[1].Contains("Locked!"));
+            Assert.All(items.Skip(2).Where((_, i) => Week(i + 2).Closed && Week(i + 2).week_end_date < Today), i => Assert.EndsWith("- Closed", i));
             Assert.Equal(Week(0).PeriodName, cut.Find(".rz-dropdown-label").TextContent.Trim());
             Assert.NotNull(cut.Find("#txtNetSaleAmt_" + Key(Week(0).week_start_date)));
         }
@@ -133,6 +135,7 @@ namespace QuanoRia.Royalty.Tests
         [InlineData("franchisee", 2)]
         public async Task ClosedWeekOrReadOnlyUserShowsHistoryWithTotalsAndReasons(string user, int weeksBack)
         {
+            Db.Today = AppContext.DayWithPastWeeks;
             using var ctx = await As(user);
             var week = Week(weeksBack);
             await ctx.Services.GetRequiredService<ISaleServices>().ProcessUnitSalesEntry(new()
@@ -155,6 +158,7 @@ namespace QuanoRia.Royalty.Tests
         [Fact]
         public async Task ClosedDaysSitInTheClosedDatesPanelWithTheirReason()
         {
+            Db.Today = AppContext.DayWithPastWeeks;
             using var ctx = await As("franchisee");
             var week = Week(2);
             var sales = ctx.Services.GetRequiredService<ISaleServices>();

@@ -19,6 +19,8 @@ namespace QuanoRia.Royalty.Tests
         IRenderedComponent<RadzenComponents> _dialogs;
         IRenderedComponent<BlazoredToasts> _toasts;
 
+        public StoreTabsTests() => Db.Today = AppContext.DayWithPastWeeks;
+
         public void Dispose() => _ctx.Dispose();
 
         async Task<IRenderedComponent<StoreDetails>> OpenStore(string user, string number = "105")
@@ -38,8 +40,10 @@ namespace QuanoRia.Royalty.Tests
             await cut.InvokeAsync(() => periods.Change.InvokeAsync(week.PeriodId));
         }
 
-        static readonly List<VwFiscalPeriodViewModel> Weeks = Db.FiscalWeeks(DateTime.Today.Year);
-        static readonly VwFiscalPeriodViewModel ClosedWeek = Weeks.Last(w => w.Closed), LastWeek = Weeks.Last(w => w.week_end_date < DateTime.Today), CurrentWeek = Weeks.Last(w => w.week_start_date <= DateTime.Today);
+        static List<VwFiscalPeriodViewModel> Weeks => Db.FiscalWeeks(DateTime.Today.Year);
+        static VwFiscalPeriodViewModel ClosedWeek => Weeks.Last(w => w.Closed);
+        static VwFiscalPeriodViewModel LastWeek => Weeks.Last(w => w.week_end_date < Db.Today);
+        static VwFiscalPeriodViewModel CurrentWeek => Weeks.Last(w => w.week_start_date <= Db.Today);
         static StoredFile File(int id, int store, VwFiscalPeriodViewModel week, string name) => new() { BillingPeriodFileId = id, StoreId = store, FiscalYear = week.year_code, FiscalPeriod = week.period_number, FiscalWeek = week.week_period_number, FileName = name, FileSize = 10 };
         static AngleSharp.Dom.IElement Button(IRenderedComponent<IComponent> part, string text) => part.FindAll("button").First(b => b.TextContent.Trim().EndsWith(text));
         bool Opened(int file) => _ctx.JSInterop.Invocations.Any(i => i.Identifier == "eval" && i.Arguments[0].ToString().Contains($"DownloadFile/{file}`"));
@@ -48,16 +52,15 @@ namespace QuanoRia.Royalty.Tests
         static decimal Amount(string shown) => decimal.Parse(shown, NumberStyles.Currency);
 
         // Picks a file and starts the upload; plays the browser: posts the file to the control's Url
-        // when Radzen.upload is called, then hands the answer back.
-        async Task Upload(IRenderedComponent<RadzenUpload> upload, string name, int size, Func<Task> start)
+        // when Radzen.upload is called. Returns the completion, which hands the answer back.
+        async Task<Func<Task>> Upload(IRenderedComponent<RadzenUpload> upload, string name, int size, Func<Task> start)
         {
             string answer = null;
             _ctx.JSInterop.Setup<string>("Radzen.upload", i => answer == null && (answer = Task.Run(async () => await (await _ctx.Stub.CreateClient().PostAsync((string)i.Arguments[1],
-                new MultipartFormDataContent { { new ByteArrayContent(new byte[size]), "file", name } })).Content.ReadAsStringAsync()).Result) != null);
+                new MultipartFormDataContent { { new ByteArrayContent(new byte[size]), "file", name } })).Content.ReadAsStringAsync()).Result) != null).SetResult("");
             await upload.InvokeAsync(() => upload.Instance.OnChange(new[] { new PreviewFileInfo { Name = name, Size = size } }));
             await start();
-            if (!upload.IsDisposed)
-                await upload.InvokeAsync(() => upload.Instance.OnComplete(answer, false));
+            return () => upload.InvokeAsync(() => upload.Instance.OnComplete(answer, false));
         }
 
         [Fact]
@@ -65,7 +68,7 @@ namespace QuanoRia.Royalty.Tests
         {
             var cut = await OpenStore("franchisee");
             foreach (var (name, size) in new[] { ("sales.pdf", 2048), ("receipt.png", 1536) })
-                await Upload(cut.FindComponent<RadzenUpload>(), name, size, () => Button(cut, "Upload").ClickAsync(new()));
+                await (await Upload(cut.FindComponent<RadzenUpload>(), name, size, () => Button(cut, "Upload").ClickAsync(new())))();
             cut.WaitForAssertion(() => Assert.Contains("receipt.png", cut.FindComponent<BillingFiles>().Markup));
             Assert.Contains("2 KB", cut.Markup);
             Assert.Contains("1.5 KB", cut.Markup);
@@ -100,7 +103,7 @@ namespace QuanoRia.Royalty.Tests
         public async Task NoteComment_IsSavedAndShownAgainAfterReloadOrWeekSwitch()
         {
             var cut = await OpenStore("franchisee");
-            cut.FindComponent<CommentsBillingPeriod>().Find("textarea").Change("Closed early on Monday");
+            await cut.InvokeAsync(() => cut.FindComponent<CommentsBillingPeriod>().Find("textarea").Change("Closed early on Monday"));
             Button(cut, "Save Comment").Click();
             _toasts.WaitForAssertion(() => Assert.Contains(SuccessMessages.CommentSaved, _toasts.Markup));
 
@@ -118,22 +121,44 @@ namespace QuanoRia.Royalty.Tests
             var cut = await OpenStore("franchisee");
             await SwitchWeek(cut, LastWeek);
             Button(cut, "Adjust").Click();
-            var dialog = _dialogs.WaitForElement("form");
+            _dialogs.WaitForElement("form");
             var net = _dialogs.FindComponent<StoreAdjustments>().Instance._totalNetSales;
             Assert.True(_dialogs.Find("input[name=TxtTotalNetSales]").HasAttribute("disabled"));
 
-            dialog.Submit();
+            await _dialogs.InvokeAsync(() => _dialogs.Find("form").Submit());
             _toasts.WaitForAssertion(() => Assert.Contains("You must complete one of the amounts fields.", _toasts.Markup));
 
-            _dialogs.Find("input[name=TxtAdjustAmount]").Change("-50");
+            await _dialogs.InvokeAsync(() => _dialogs.Find("input[name=TxtAdjustAmount]").Change("-50"));
             Assert.True(_dialogs.Find("input[name=TxtTotalAdjust]").HasAttribute("disabled"));
-            await Upload(_dialogs.FindComponent<RadzenUpload>(), "support.pdf", 4096, () => _dialogs.Find("form").SubmitAsync());
+            var complete = await Upload(_dialogs.FindComponent<RadzenUpload>(), "support.pdf", 4096, () => _dialogs.InvokeAsync(() => _dialogs.Find("form").SubmitAsync()));
 
             Assert.Equal((-50m, net - 50m), (_ctx.Db.Adjustments.Single().AdjustmentAmount, _ctx.Db.Adjustments.Single().TotalAdjustment));
+            Assert.Single(_dialogs.FindAll("form"));
+            await complete();
+            _dialogs.WaitForAssertion(() => Assert.Empty(_dialogs.FindAll("form")));
             cut.WaitForAssertion(() => Assert.Equal(-50m, Amount(cut.Find("#txtAdjustmentAmount").TextContent)));
             Assert.Equal(net - 50m, Amount(cut.Find("#txtTotalAdjustmentAmount").TextContent));
             cut.WaitForAssertion(() => Assert.Contains("support.pdf", cut.FindComponent<BillingFiles>().Markup));
-            Assert.Contains("support.pdf", cut.FindComponent<AdjustmentHistory>().Markup);
+            cut.WaitForAssertion(() => Assert.Contains("support.pdf", cut.FindComponent<AdjustmentHistory>().Markup));
+        }
+
+        [Fact]
+        public async Task AdjustDialog_CancelLeavesTheSavedFiguresAndSavingWithoutAFileClosesAtOnce()
+        {
+            var week = LastWeek;
+            _ctx.Db.Adjustments.Add(new() { AdjustmentId = 1, StoreId = 2, FiscalYear = week.year_code, FiscalPeriod = week.period_number, FiscalWeek = week.week_period_number, AdjustmentAmount = 25, TotalAdjustment = 1025, IsActive = true });
+            var cut = await OpenStore("franchisee");
+            await SwitchWeek(cut, week);
+            foreach (var save in new[] { false, true })
+            {
+                cut.WaitForAssertion(() => Button(cut, "Adjust").Click());
+                _dialogs.WaitForElement("form");
+                await _dialogs.InvokeAsync(() => _dialogs.Find("input[name=TxtAdjustAmount]").Change("100"));
+                await _dialogs.InvokeAsync(() => save ? _dialogs.Find("form").SubmitAsync() : Button(_dialogs, "Cancel").ClickAsync(new()));
+                _dialogs.WaitForAssertion(() => Assert.Empty(_dialogs.FindAll("form")));
+                cut.WaitForAssertion(() => Assert.Equal(save ? 100m : 25m, Amount(cut.Find("#txtAdjustmentAmount").TextContent)));
+            }
+            cut.WaitForAssertion(() => Assert.Contains("$100.00", cut.FindComponent<AdjustmentHistory>().Markup));
         }
 
         [Fact]
@@ -172,10 +197,10 @@ namespace QuanoRia.Royalty.Tests
         [Theory]
         [InlineData("TxtAdjustAmount", "-50", -50, 1150)]
         [InlineData("TxtTotalAdjust", "1250", 50, 1250)]
-        public void AdjustDialog_CalculatesTheMissingAmountAndLocksItsField(string field, string typed, decimal amount, decimal total)
+        public async Task AdjustDialog_CalculatesTheMissingAmountAndLocksItsField(string field, string typed, decimal amount, decimal total)
         {
             var cut = _ctx.Render<StoreAdjustments>(p => p.Add(x => x._totalNetSales, 1200m));
-            cut.Find($"input[name={field}]").Change(typed);
+            await cut.InvokeAsync(() => cut.Find($"input[name={field}]").Change(typed));
 
             var model = cut.Instance._StoreAdjustmentModel;
             Assert.Equal((amount, total), (model.AdjustmentAmount, model.TotalAdjustment));
@@ -187,7 +212,7 @@ namespace QuanoRia.Royalty.Tests
         {
             _ctx.Db.Adjustments.Add(new() { AdjustmentId = 1, StoreId = 2, FiscalYear = 2024, FiscalPeriod = 3, FiscalWeek = 2, IsApproved = -1, IsActive = true });
             var cut = _ctx.Render<StoreAdjustments>(p => p.Add(x => x._totalNetSales, 100m).Add(x => x._StoreAdjustmentModel, Db.Clone(_ctx.Db.Adjustments[0])));
-            cut.Find("input[name=TxtAdjustAmount]").Change("20");
+            await cut.InvokeAsync(() => cut.Find("input[name=TxtAdjustAmount]").Change("20"));
             await cut.Find("form").SubmitAsync();
 
             cut.WaitForAssertion(() => Assert.Equal(2, _ctx.Db.Adjustments.Count));

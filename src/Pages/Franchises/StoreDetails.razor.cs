@@ -373,13 +373,14 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                                                                         });
             if (result != null)
             {
-                // A null result, meaning the dialog closed with nothing returned, keeps the
-                // current model. After a result, the files and the adjustment list are reloaded
-                // and the sales totals are not recomputed.
+                // After a result the files are reloaded too.
                 _StoreAdjustmentModel = result;
                 await GetFiles();
-                await GetAdjustments();
             }
+            // The dialog edits this page's own model, so after a null result too (Cancel) the
+            // adjustment list and the model are reloaded as saved. The sales totals are not
+            // recomputed.
+            await GetAdjustments();
         }
         private void ShowTooltip(ElementReference elementReference, string text, TooltipOptions options = null) => tooltipService.Open(elementReference, text, options);
     }

@@ -398,6 +398,9 @@ _uploadField = (Radzen.Blazor.RadzenUpload)__value;
             {
                 _toastService.ShowWarning(ex.Message);
             }
+            // The upload has landed or was refused (warned above): the saved model goes back to
+            // the opener now.
+            _DialogService.Close(_StoreAdjustmentModel);
         }
 
         /// <summary>
@@ -467,19 +470,21 @@ _uploadField = (Radzen.Blazor.RadzenUpload)__value;
 
             if (response.Success)
             {
-                // The model is replaced with the server's copy, so AdjustmentId now holds the id
-                // the server assigned.
-                _StoreAdjustmentModel = response.Data;
+                // The model takes the id the server assigned. It stays the same object: a new one
+                // would make the form rebuild its fields and drop the upload under way.
+                _StoreAdjustmentModel.AdjustmentId = response.Data.AdjustmentId;
                 _uploadURL = $"{QuanoRia.Royalty.Shared.Constants.Routes.FranchisesEndPoints.UploadAdjustFile}/{_StoreAdjustmentModel.AdjustmentId}";
                 // The file is sent only after the save succeeds, so it follows a stored
                 // adjustment. UploadFile turns its own exceptions into warnings, so the success
                 // toast and dialog close still run.
-                await UploadFile();
+                var uploading = await UploadFile();
 
                 _toastService.ShowSuccess($"Adjustment registerd successfully.");
-                // The saved model goes back to the opener. Cancel closes with null, so the caller
-                // can tell the two outcomes apart.
-                _DialogService.Close(response.Data);
+                // The saved model goes back to the opener: with a file, once its upload completes
+                // (OnComplete). Cancel closes with null, so the caller can tell the two outcomes
+                // apart.
+                if (!uploading)
+                    _DialogService.Close(response.Data);
             }
             else
             {
@@ -489,7 +494,10 @@ _uploadField = (Radzen.Blazor.RadzenUpload)__value;
         }
 
 
-        async Task UploadFile()
+        /// <summary>
+        /// Starts the upload of the selected file; true when it was started, so OnComplete follows.
+        /// </summary>
+        async Task<bool> UploadFile()
         {
             try {
                 //check if a file was selected
@@ -497,12 +505,14 @@ _uploadField = (Radzen.Blazor.RadzenUpload)__value;
                 {
                     // Without a selected file the save stands alone and nothing is uploaded.
                     await _uploadField.Upload();
+                    return true;
                 }
             }
             catch(Exception ex)
             {
                 _toastService.ShowWarning(ex.Message);
             }
+            return false;
         }
 
         /// <summary>
