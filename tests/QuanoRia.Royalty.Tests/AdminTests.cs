@@ -119,9 +119,8 @@ namespace QuanoRia.Royalty.Tests
             AddLocalUser();
             await OpenStores("admin", "local");
             Assert.DoesNotContain("Northwind Grill", _dialog.Find("tbody").TextContent);
-            _dialog.Find("#popup-ddBrand li[aria-label='Northwind Grill']").Click();
-            _dialog.Find("#popup-ddStores li[aria-label='Downtown']").Click();
-            _dialog.Find("#popup-ddStores li[aria-label='Lakeside']").Click();
+            foreach (var pick in new[] { "ddBrand li[aria-label='Northwind Grill']", "ddStores li[aria-label='Downtown']", "ddStores li[aria-label='Lakeside']" })
+                await _dialog.InvokeAsync(() => _dialog.Find("#popup-" + pick).Click());
             _dialog.Find("form").Submit();
 
             _toasts.WaitForAssertion(() => Assert.Contains("Stores Added successfully.", _toasts.Markup));

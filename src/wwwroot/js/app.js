@@ -108,3 +108,9 @@ document.addEventListener('click', function (event) {
     var submit = document.getElementById('btn-sales');
     if (submit) submit.click();
 });
+
+// Radzen's upload list shows each picked file as an image; a preview that cannot load (a PDF) is
+// hidden, as Radzen's own markup did before version 11.
+document.addEventListener('error', function (e) {
+    if (e.target.closest && e.target.closest('.rz-fileupload-row')) e.target.style.display = 'none';
+}, true);
