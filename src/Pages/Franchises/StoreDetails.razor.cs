@@ -371,12 +371,9 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                                                                             CloseDialogOnOverlayClick = false,
                                                                             ShowClose = false
                                                                         });
+            // After a result the files are reloaded too.
             if (result != null)
-            {
-                // After a result the files are reloaded too.
-                _StoreAdjustmentModel = result;
                 await GetFiles();
-            }
             // The dialog edits this page's own model, so after a null result too (Cancel) the
             // adjustment list and the model are reloaded as saved. The sales totals are not
             // recomputed.
