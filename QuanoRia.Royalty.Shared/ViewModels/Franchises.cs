@@ -50,6 +50,11 @@ namespace QuanoRia.Royalty.Shared.ViewModels.Franchises
         /// </summary>
         public decimal? NetSales { get; set; }
         public StoreAdjustmentViewModel Adjustment { get; set; } = new();
+        /// <summary>
+        /// The adjustment's amount and total, by the names the brand page's grid sorts and filters on.
+        /// </summary>
+        public decimal? AdjustAmount => Adjustment?.AdjustmentAmount;
+        public decimal? AdjustTotal => Adjustment?.TotalAdjustment;
     }
 
     /// <summary>

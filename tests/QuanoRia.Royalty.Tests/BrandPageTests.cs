@@ -79,6 +79,23 @@ namespace QuanoRia.Royalty.Tests
         }
 
         [Fact]
+        public async Task SortingByAdjByDiffOrdersTheRowsByTheirAdjustmentAmount()
+        {
+            var (ctx, page, host) = await Open();
+            using var _ctx = ctx;
+            OpenDialog(page, host);
+            host.FindAll("input[name=TxtAdjustAmount]")[0].Change("300");
+            host.FindAll("input[name=TxtAdjustAmount]")[1].Change("100");
+            host.Find("form").Submit();
+            page.WaitForAssertion(() => Assert.Equal(Money(100), GridRows(page)[1][4]), T);
+            foreach (var order in new[] { new[] { "Lakeside", "Downtown" }, ["Downtown", "Lakeside"] })
+            {
+                await page.InvokeAsync(() => page.Find(".rz-column-title[title='Adj. by Diff']").Click());
+                page.WaitForAssertion(() => Assert.Equal(order, GridRows(page).Select(r => r[0])), T);
+            }
+        }
+
+        [Fact]
         public async Task ABrandTheUserMayNotSeeSendsTheUserHome()
         {
             using var ctx = new AppContext();
