@@ -323,13 +323,14 @@ namespace QuanoRia.Royalty.Client.Shared
 
             var identityProvider = await _localStorage.GetItemAsStringAsync(StorageConstants.Local.IdentityProvider);
             // The API is called only for Azure SAML sign-in, and only while no brands are loaded.
-            // The result is cached under UserStores, so the next load reads local storage instead.
+            // The result is cached under UserStores, so the next load reads local storage instead,
+            // and it is also the full list that the search filters.
             if (identityProvider == StorageConstants.Local.ProviderAzureSaml && UserBrands.Count() == 0)
             {
                 int userId = Convert.ToInt32(user.GetUserId());
 
                 var response = await _franchiseServices.GetBrandsByUser(new GetBrandsByUserRequest { User = userId });
-                UserBrands = response.Data;
+                UserBrands = UserBrandsFilter = response.Data;
 
                 await _localStorage.SetItemAsync(StorageConstants.Local.UserStores, JsonSerializer.Serialize(response.Data));
             }
