@@ -90,14 +90,11 @@ namespace QuanoRia.Royalty.Server
         public static bool DayClosed(DateTime day) => day.Date < Today.AddDays(-7);
 
         /// <summary>
-        /// Fiscal year Y starts on the Monday on or before January 1st and runs in weeks of
-        /// Monday to Sunday, four weeks a period; a 53rd week falls in period 13.
+        /// Fiscal year Y is calendar year Y, in weeks of seven days counted from January 1st, four
+        /// weeks a period; the 53rd week falls in period 13 and ends on December 31st, so it has one
+        /// day, or two in a leap year.
         /// </summary>
-        public static DateTime FiscalYearStart(int year)
-        {
-            var jan1 = new DateTime(year, 1, 1);
-            return jan1.AddDays(-(((int)jan1.DayOfWeek + 6) % 7));
-        }
+        public static DateTime FiscalYearStart(int year) => new DateTime(year, 1, 1);
 
         public static List<VwFiscalPeriodViewModel> FiscalWeeks(int year)
         {
@@ -107,16 +104,17 @@ namespace QuanoRia.Royalty.Server
             for (var start = FiscalYearStart(year); start < end; start = start.AddDays(7), n++)
             {
                 int period = Math.Min(n / 4 + 1, 13), week = n - (period - 1) * 4 + 1;
+                var last = start.AddDays(6) < end ? start.AddDays(6) : end.AddDays(-1);
                 weeks.Add(new VwFiscalPeriodViewModel
                 {
                     PeriodId = $"{year}-{period}-{week}",
-                    PeriodName = $"FY{year} P{period} W{week} ({start:MM/dd/yyyy} - {start.AddDays(6):MM/dd/yyyy})",
+                    PeriodName = $"FY{year} P{period} W{week} ({start:MM/dd/yyyy} - {last:MM/dd/yyyy})",
                     year_code = year,
                     period_number = period,
                     week_period_number = week,
                     week_start_date = start,
-                    week_end_date = start.AddDays(6),
-                    Closed = DayClosed(start.AddDays(6))
+                    week_end_date = last,
+                    Closed = DayClosed(last)
                 });
             }
             return weeks;
@@ -145,7 +143,7 @@ namespace QuanoRia.Royalty.Server
         }
 
         public static List<DateTime> WeekDays(VwFiscalPeriodViewModel week) =>
-            Enumerable.Range(0, 7).Select(i => week.week_start_date.AddDays(i)).ToList();
+            Enumerable.Range(0, (week.week_end_date - week.week_start_date).Days + 1).Select(i => week.week_start_date.AddDays(i)).ToList();
 
         /// <summary>
         /// The days of a fiscal week, or none for a week the calendar does not have.

@@ -24,7 +24,7 @@ namespace QuanoRia.Royalty.Tests
         public Db Db => Stub.Services.GetRequiredService<Db>();
 
         /// <summary>
-        /// Today, or in a year's first weeks the first day with four of its weeks begun, the oldest
+        /// Today, or in a year's first weeks a day with four of its weeks begun, the oldest
         /// closed. Tests that need past and closed weeks set it as the stand-in's Db.Today; the
         /// client keeps the real date.
         /// </summary>

@@ -195,13 +195,15 @@ namespace QuanoRia.Royalty.Tests
         }
 
         [Theory]
-        [InlineData("TxtAdjustAmount", "TxtTotalAdjust", 150, 1150)]
-        [InlineData("TxtTotalAdjust", "TxtAdjustAmount", 900, -100)]
-        public async Task EachFieldOfARowDerivesAndLocksTheOtherUntilCleared(string typed, string derived, decimal value, decimal expected)
+        [InlineData("TxtAdjustAmount", "TxtTotalAdjust", 150)]
+        [InlineData("TxtTotalAdjust", "TxtAdjustAmount", 900)]
+        public async Task EachFieldOfARowDerivesAndLocksTheOtherUntilCleared(string typed, string derived, decimal value)
         {
             var (ctx, page, host) = await Open();
             using var _ctx = ctx;
             OpenDialog(page, host);
+            var net = WeekNet(ctx.Db, 1, ctx.Db.OfferedWeeks(Db.Today.Year, [1])[0]);
+            var expected = typed == "TxtAdjustAmount" ? net + value : value - net;
             RadzenNumeric<decimal?> Field(string name) => host.FindComponents<RadzenNumeric<decimal?>>().First(n => n.Instance.Name == name).Instance;
             host.FindAll($"input[name={typed}]")[0].Change(value.ToString());
             host.WaitForAssertion(() => Assert.Equal(expected, Field(derived).Value), T);
@@ -221,7 +223,8 @@ namespace QuanoRia.Royalty.Tests
             host.Find("form").Submit();
             host.WaitForAssertion(() => Assert.Empty(host.FindAll("form")), T);
             var saved = Assert.Single(ctx.Db.Adjustments);
-            Assert.Equal((2, 400m, -50m, 350m), (saved.StoreId, saved.TotalNetSales, saved.AdjustmentAmount.Value, saved.TotalAdjustment.Value));
+            var net = WeekNet(ctx.Db, 2, ctx.Db.OfferedWeeks(Db.Today.Year, [2])[0]);
+            Assert.Equal((2, net, -50m, net - 50), (saved.StoreId, saved.TotalNetSales, saved.AdjustmentAmount.Value, saved.TotalAdjustment.Value));
         }
     }
 }

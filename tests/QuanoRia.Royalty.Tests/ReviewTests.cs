@@ -60,7 +60,7 @@ namespace QuanoRia.Royalty.Tests
             var cut = await OpenHome();
             cut.WaitForAssertion(() => Click(cut, 0, "Approve"));
             cut.WaitForAssertion(() => Assert.Contains("Approved", Rows(cut)[0]));
-            Assert.Equal((1, 4), (_ctx.Db.Adjustments[0].IsApproved, _ctx.Db.Adjustments[0].LastModifiedBy));
+            cut.WaitForAssertion(() => Assert.Equal((1, 4), (_ctx.Db.Adjustments[0].IsApproved, _ctx.Db.Adjustments[0].LastModifiedBy)));
 
             var store = StorePage();
             store.WaitForAssertion(() => Assert.Contains("1,050.00", store.Find("#txtTotalAdjustmentAmount").TextContent), TimeSpan.FromSeconds(10));
@@ -80,7 +80,7 @@ namespace QuanoRia.Royalty.Tests
             submit();
 
             cut.WaitForAssertion(() => Assert.Contains("Denied", Rows(cut)[0]));
-            Assert.Equal("Receipt does not match", _ctx.Db.Adjustments[0].DeniedComment);
+            cut.WaitForAssertion(() => Assert.Equal("Receipt does not match", _ctx.Db.Adjustments[0].DeniedComment));
             var history = StorePage();
             history.WaitForAssertion(() => Assert.Contains("Receipt does not match", history.FindComponent<AdjustmentHistory>().Markup), TimeSpan.FromSeconds(10));
             Assert.Contains(StatusLabels.AdjustDenied, history.FindComponent<AdjustmentHistory>().Markup);
@@ -93,7 +93,7 @@ namespace QuanoRia.Royalty.Tests
             cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Contains("Approve All")).Click());
 
             cut.WaitForAssertion(() => Assert.All(Rows(cut), row => Assert.Contains("Approved", row)));
-            Assert.True(_ctx.Db.Adjustments[0].ApprovedDeniedDate < _ctx.Db.Adjustments[1].ApprovedDeniedDate);
+            cut.WaitForAssertion(() => Assert.True(_ctx.Db.Adjustments[0].ApprovedDeniedDate < _ctx.Db.Adjustments[1].ApprovedDeniedDate));
         }
 
         [Theory]

@@ -67,11 +67,13 @@ namespace QuanoRia.Royalty.Tests
             var cut = Open(ctx, "NWG", number);
 
             decimal Shown(string id) => decimal.Parse(cut.Find(id).TextContent, NumberStyles.Currency);
-            Assert.Equal(Math.Round(net, 2), Shown("#txtTotalNetSales"));
-            Assert.Equal(Math.Round(net * store.RoyaltyRate.Value / 100, 2), Shown("#txtTotalRoyaltyRate"));
+            // The currency format rounds a half cent up.
+            static decimal Cents(decimal value) => Math.Round(value, 2, MidpointRounding.AwayFromZero);
+            Assert.Equal(Cents(net), Shown("#txtTotalNetSales"));
+            Assert.Equal(Cents(net * store.RoyaltyRate.Value / 100), Shown("#txtTotalRoyaltyRate"));
             var ads = cut.FindAll("#txtTotalAdvertisementRate").Select(e => decimal.Parse(e.TextContent, NumberStyles.Currency)).ToList();
-            Assert.Equal(new[] { Math.Round(net * store.AdvertisementRateIntl.Value / 100, 2), Math.Round(net * store.AdvertisementRate.Value / 100, 2) }, ads);
-            Assert.Equal(Math.Round(net * (store.RoyaltyRate + store.AdvertisementRate + store.AdvertisementRateIntl).Value / 100, 2), Shown("#txtTotalRoyalty"));
+            Assert.Equal(new[] { Cents(net * store.AdvertisementRateIntl.Value / 100), Cents(net * store.AdvertisementRate.Value / 100) }, ads);
+            Assert.Equal(Cents(net * (store.RoyaltyRate + store.AdvertisementRate + store.AdvertisementRateIntl).Value / 100), Shown("#txtTotalRoyalty"));
             Assert.Equal(rate == 1, cut.Find("#txtExchangeRate").ParentElement.ParentElement.ClassList.Contains("d-none"));
         }
 
@@ -198,6 +200,8 @@ namespace QuanoRia.Royalty.Tests
         [Fact]
         public async Task DaysCountAsReportedOnlyWithSalesAndAsMissingWhenZeroOrEmpty()
         {
+            // The year's last week may have one day only; the day before is in a full week.
+            if (Db.WeekDays(Week(0)).Count == 1) Db.Today = Db.Today.AddDays(-1);
             using var ctx = await As("franchisee");
             var days = Db.WeekDays(Week(0));
             ctx.Db.Sales.RemoveAll(s => s.StoreId == 1 && days.Contains(s.SaleDate));
@@ -205,7 +209,7 @@ namespace QuanoRia.Royalty.Tests
             ctx.Db.Sales.Add(new UnitSalesViewModel { StoreId = 1, SaleDate = days[1], NetSales = 0, TotalChecks = 0, Reason = 1, ReasonCode = "Store closed - weather" });
             var cut = Open(ctx);
 
-            Assert.Contains("(Days Expected - 7 / Days Reported - 1 / Days Missing - 6)", cut.Find("h3.card-title.text-bold label").ParentElement.TextContent);
+            Assert.Contains($"(Days Expected - {days.Count} / Days Reported - 1 / Days Missing - {days.Count - 1})", cut.Find("h3.card-title.text-bold label").ParentElement.TextContent);
         }
 
         [Theory]
