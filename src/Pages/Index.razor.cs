@@ -147,6 +147,7 @@ namespace QuanoRia.Royalty.Client.Pages
                 else
                 {
                     adjust.IsApproved = 0;
+                    adjust.DeniedComment = null;
                     _toastService.ShowWarning(responseSave.Message);
                 }
             }
@@ -157,8 +158,9 @@ namespace QuanoRia.Royalty.Client.Pages
             await _jsRuntime.InvokeVoidAsync("ShowLoading", false, "Please wait, until we process your request.");
             // The snapshot is needed because OpenApprovalDialog replaces entries of _storeAdjusts
             // by index, and assigning through the List indexer during a foreach over the same list
-            // throws InvalidOperationException. Rows are saved one at a time, in list order.
-            foreach (StoreAdjustmentViewModel adjust in _storeAdjusts.ToList())
+            // throws InvalidOperationException. Only pending rows are saved, one at a time, in
+            // list order, so a row approved or denied before stays as it was saved.
+            foreach (StoreAdjustmentViewModel adjust in _storeAdjusts.Where(w => w.IsApproved == 0).ToList())
             {
                 await OpenApprovalDialog(adjust);
             }

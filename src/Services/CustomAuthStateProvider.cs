@@ -34,6 +34,11 @@ namespace QuanoRia.Royalty.Client.Services
             return new AuthenticationState(await ReadToken(StorageConstants.Local.AuthToken) ?? new ClaimsPrincipal(new ClaimsIdentity()));
         }
 
+        /// <summary>
+        /// Tells the app's authorization views that the kept token is gone.
+        /// </summary>
+        public void NotifyUserLogout() => NotifyAuthenticationStateChanged(GetAuthenticationStateAsync());
+
         public async Task<ClaimsPrincipal> GetLoggedUser(bool showToast = true)
         {
             return (await GetAuthenticationStateAsync()).User;

@@ -96,6 +96,22 @@ namespace QuanoRia.Royalty.Tests
             cut.WaitForAssertion(() => Assert.True(_ctx.Db.Adjustments[0].ApprovedDeniedDate < _ctx.Db.Adjustments[1].ApprovedDeniedDate));
         }
 
+        [Fact]
+        public async Task ApproveAll_AfterADenial_ApprovesOnlyThePendingRows()
+        {
+            var cut = await OpenHome();
+            cut.WaitForAssertion(() => Click(cut, 0, "Deny"));
+            _host.WaitForAssertion(() => _host.Find("textarea").Input("Receipt does not match"));
+            _host.FindAll("button").First(b => b.TextContent.Trim() == "Submit").Click();
+            cut.WaitForAssertion(() => Assert.Equal(-1, _ctx.Db.Adjustments[0].IsApproved));
+
+            cut.FindAll("button").First(b => b.TextContent.Contains("Approve All")).Click();
+
+            cut.WaitForAssertion(() => Assert.Equal(1, _ctx.Db.Adjustments[1].IsApproved));
+            Assert.Equal((-1, "Receipt does not match"), (_ctx.Db.Adjustments[0].IsApproved, _ctx.Db.Adjustments[0].DeniedComment));
+            Assert.Contains("Denied", Rows(cut)[0]);
+        }
+
         [Theory]
         [InlineData("approver", false, "There are no submissions to review at this time.")]
         [InlineData("franchisee", true, "Welcome to Fat Brands")]

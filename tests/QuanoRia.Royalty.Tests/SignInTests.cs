@@ -44,7 +44,7 @@ namespace QuanoRia.Royalty.Tests
         [InlineData("franchisee", null)]
         [InlineData("", "You must specify your user name")]
         [InlineData("nobody", "The user 'nobody' was not found.")]
-        public void UserNameSignInWhenProviderSignInIsOff(string userName, string toast)
+        public async Task UserNameSignInWhenProviderSignInIsOff(string userName, string toast)
         {
             using var ctx = new AppContext();
             var stub = ctx.Stub.WithWebHostBuilder(b => b.UseSetting("ProviderSignIn", "false"));
@@ -53,8 +53,9 @@ namespace QuanoRia.Royalty.Tests
             var login = ctx.Render<ExternalLogin>();
 
             login.WaitForAssertion(() => login.Find("#txtUserName").Change(userName));
-            login.Find("#BtnLoginAs").Click();
+            await login.Find("#BtnLoginAs").ClickAsync(new());
 
+            Assert.Empty(ctx.JSInterop.Invocations["PopupCenter"]);
             if (toast == null)
                 login.WaitForAssertion(() => Assert.EndsWith("account/login/true", Navigation(ctx).Uri));
             else
@@ -111,21 +112,25 @@ namespace QuanoRia.Royalty.Tests
             Assert.DoesNotContain("Dashboard", sidebar.Markup);
         }
 
-        [Fact]
-        public async Task LogoutEndsTheSessionAndSignedInPagesAreRefused()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task LogoutEndsTheSessionAndSignedInPagesAreRefused(bool fromSidebar)
         {
             using var ctx = new AppContext();
             await ctx.SignIn("franchisee");
-            var sidebar = ctx.Render<SideBar>();
-            sidebar.WaitForAssertion(() => Assert.Contains("Frank Owner", sidebar.Markup));
+            var app = ctx.Render<App>();
+            app.WaitForAssertion(() => Assert.Contains("Frank Owner", app.Markup));
 
-            sidebar.Find("a.logout-container").Click();
-            sidebar.WaitForAssertion(() => Assert.EndsWith("account/logout", Navigation(ctx).Uri));
+            if (fromSidebar)
+                app.Find("a.logout-container").Click();
+            else
+                Navigation(ctx).NavigateTo("account/logout");
+            app.WaitForAssertion(() => Assert.EndsWith("account/login", Navigation(ctx).Uri), TimeSpan.FromSeconds(5));
             Assert.Empty(ctx.Storage.Items);
-            ctx.Render<Logout>().WaitForAssertion(() => Assert.EndsWith("account/login", Navigation(ctx).Uri), TimeSpan.FromSeconds(5));
 
             Navigation(ctx).NavigateTo("/");
-            ctx.Render<App>().WaitForAssertion(() => Assert.EndsWith("account/login", Navigation(ctx).Uri));
+            app.WaitForAssertion(() => Assert.EndsWith("account/login", Navigation(ctx).Uri));
         }
 
         [Fact]

@@ -166,6 +166,7 @@ public class ExternalLogin : ComponentBase
                 // forceLoad reloads the app so Login, with Redirect = true, rebuilds the auth
                 // state from the new token.
                 _navigationManager.NavigateTo("account/login/true", true);
+                return;
             }         
             else
             {
@@ -219,6 +220,12 @@ public class ExternalLogin : ComponentBase
 
         await _jsRuntime.InvokeVoidAsync("ShowLoading", false, "Please wait, until we obtain your information");
         var result = await _authService.GetLoginAsJWTAsync(dataRequest, false);
+        if (!result.Success)
+        {
+            await _jsRuntime.InvokeVoidAsync("ShowLoading", true, "");
+            _toastService.ShowError(result.Message);
+            return;
+        }
         _navigationManager.NavigateTo("account/login/true", true);
     }
 

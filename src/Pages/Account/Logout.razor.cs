@@ -40,6 +40,10 @@ public class Logout : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
+        // Ends the session however the page was opened: the kept tokens are removed and the app
+        // is told the user is signed out.
+        await _authService.Logout();
+        _stateProvider.NotifyUserLogout();
         // The 2000 ms wait gives the iframe time to load before leaving the page.
         await Task.Delay(2000);
         // No force load, so the iframe is dropped by client-side navigation only.
