@@ -123,14 +123,15 @@ namespace QuanoRia.Royalty.Client.Pages.Admin
 
         void LoadData(LoadDataArgs args)
         {
-            // With no filter text, the list is every store of the currently selected brand.
-            var result = _stores.Where(w => w.BrandId == _UserStoreModel.Brand).ToList();
+            // With no filter text, the list is every store of the currently selected brand that
+            // the user does not have yet, as OnBrandChange builds it.
+            var result = _stores.Where(w => w.BrandId == _UserStoreModel.Brand && !_storesUserId.Contains(w.StoreId)).ToList();
             if (!string.IsNullOrEmpty(args.Filter))
             {
-                // Filtering narrows the current _storesFiltered rather than the whole store list.
-                // Store numbers are matched as text, for example filter "12" matches store 1205.
+                // Filtering narrows that list, so a shorter filter brings stores back. Store
+                // numbers are matched as text, for example filter "12" matches store 1205.
                 // Matching ignores case.
-                result = _storesFiltered.Where(c => (c.StoreNumber.ToString().ToLower().Contains(args.Filter.ToLower())) || (c.StoreName.ToLower().Contains(args.Filter.ToLower()) && !_storesUserId.Contains(c.StoreId))).ToList();
+                result = result.Where(c => (c.StoreNumber.ToString().ToLower().Contains(args.Filter.ToLower())) || (c.StoreName.ToLower().Contains(args.Filter.ToLower()) && !_storesUserId.Contains(c.StoreId))).ToList();
             }
 
             _storesFiltered = result.OrderBy(o=>o.StoreNumber).ToList();

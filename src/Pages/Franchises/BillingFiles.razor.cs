@@ -89,6 +89,8 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                 builder.AddAttribute(17, "Accept", "image/*,application/pdf");
                 builder.AddAttribute(18, "Change", EventCallback.Factory.Create<UploadChangeEventArgs>(this, OnChange));
                 builder.AddAttribute(19, "Complete", EventCallback.Factory.Create<UploadCompleteEventArgs>(this, OnComplete));
+                // An HTTP error status ends the upload here instead of in OnComplete.
+                builder.AddAttribute(24, "Error", EventCallback.Factory.Create<UploadErrorEventArgs>(this, args => _toastService.ShowWarning(Constants.Messages.ErrorMessages.GenericError)));
                 // _BillingPeriod must be set whenever this branch renders, or building the Url
                 // throws.
                 builder.AddAttribute(20, "Url", $"{FranchisesEndPoints.UploadBillingFile}/{_StoreId}/{_BillingPeriod.year}/{_BillingPeriod.period}/{_BillingPeriod.week}/{_UserId}");

@@ -222,9 +222,9 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                 // adjustment amounts shown on the page are not part of this sum.
                 _totalRoyalty = (_totalRoyaltyRate + _totalAdvertisementRate + _totalAdvertisementRateIntl);
                 _TotalSalesDates = _SalesEntry.Count();
-                // A row counts as processed only when it has sales and Reason is 0. A row with
-                // 0.00 sales and Reason 0 is counted as both processed and pending.
-                _TotalSalesDatesProcessed = _SalesEntry.Where(w => w.NetSales != null && w.Reason == 0).Count();
+                // A row counts as processed only when it has sales other than 0.00 and Reason is 0;
+                // a row with none or 0.00 is pending.
+                _TotalSalesDatesProcessed = _SalesEntry.Where(w => w.NetSales != null && w.NetSales != 0.00M && w.Reason == 0).Count();
                 _TotalSalesDatesPendings = _SalesEntry.Where(w=>w.NetSales == null || w.NetSales == 0.00M).Count();
                 _SalesHistory = (await _saleServices.GetSalesHistoryByFiscalPeriod(_request)).Data;
 
@@ -274,6 +274,11 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                 {
                     _billingFiles = _files.Data;
                 }
+                else
+                {
+                    // No files of another week stay shown for this one.
+                    _billingFiles = new();
+                }
             }
             else
             {
@@ -290,6 +295,10 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                 if (_comment.Success == true)
                 {
                     _comments = _comment.Data;
+                }
+                else
+                {
+                    _comments = new();
                 }
             }
             else
@@ -342,6 +351,10 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             if (response.Success)
             {
                 _StoreAdjustments = response.Data;
+            }
+            else
+            {
+                _StoreAdjustments = new();
             }
             if (_StoreAdjustments.Where(w => w.IsActive).Count() == 1)
             {

@@ -23,7 +23,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using MoreLinq;
 
 namespace QuanoRia.Royalty.Client.Pages.Franchises;
-public partial class StoreSalesEntry
+public partial class StoreSalesEntry : IDisposable
 {
     [Inject]
     private DialogService _dialogService { get; set; }
@@ -72,6 +72,7 @@ public partial class StoreSalesEntry
     /// </summary>
     private string currencyFormat = "{0:0.00}";
     private int _userId = 0;
+    private DotNetObjectReference<StoreSalesEntry> _objectReference;
     protected override async Task OnInitializedAsync()
     {
         await LoadDataAsync();
@@ -83,10 +84,12 @@ public partial class StoreSalesEntry
         if (firstRender)
         {
             // Runs once so script holds a reference to this component and can call
-            // ShowNotificationSalesZero.
-            await _jsRuntime.InvokeVoidAsync("DnetJs.CacheMyComponent", DotNetObjectReference.Create(this));
+            // ShowNotificationSalesZero. The reference is released when the component goes.
+            await _jsRuntime.InvokeVoidAsync("DnetJs.CacheMyComponent", _objectReference = DotNetObjectReference.Create(this));
         }
     }
+
+    public void Dispose() => _objectReference?.Dispose();
 
 
     private async Task HandleRegistration()

@@ -148,6 +148,9 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises.Partials
                 __builder2.AddAttribute(74, "Accept", "image/*,application/pdf");
                 __builder2.AddAttribute(75, "Change", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Radzen.UploadChangeEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Radzen.UploadChangeEventArgs>(this, args => OnChange(args))));
                 __builder2.AddAttribute(76, "Complete", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Radzen.UploadCompleteEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Radzen.UploadCompleteEventArgs>(this, OnComplete)));
+                // An HTTP error status ends the upload here instead of in OnComplete: warned, and
+                // the saved model goes back to the opener as after a refused upload.
+                __builder2.AddAttribute(104, "Error", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Radzen.UploadErrorEventArgs>(this, args => { _toastService.ShowWarning(Messages.ErrorMessages.GenericError); _DialogService.Close(_StoreAdjustmentModel); }));
                 // The upload address is built at render time from the store, year, period and week
                 // parameters.
                 __builder2.AddAttribute(77, "Url", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>($"{QuanoRia.Royalty.Shared.Constants.Routes.FranchisesEndPoints.UploadAdjustFile}/{_store}/{_year}/{_period}/{_week}"));
