@@ -35,9 +35,10 @@ namespace QuanoRia.Royalty.Client.Services
         }
 
         /// <summary>
-        /// Tells the app's authorization views that the kept token is gone.
+        /// Tells the app's authorization views that the kept token is gone. The signed-out state
+        /// is handed over complete, so the page showing (the logout page) is not built again.
         /// </summary>
-        public void NotifyUserLogout() => NotifyAuthenticationStateChanged(GetAuthenticationStateAsync());
+        public void NotifyUserLogout() => NotifyAuthenticationStateChanged(Task.FromResult(new AuthenticationState(new ClaimsPrincipal(new ClaimsIdentity()))));
 
         public async Task<ClaimsPrincipal> GetLoggedUser(bool showToast = true)
         {
