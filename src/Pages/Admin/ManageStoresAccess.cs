@@ -131,7 +131,7 @@ namespace QuanoRia.Royalty.Client.Pages.Admin
                 // Filtering narrows that list, so a shorter filter brings stores back. Store
                 // numbers are matched as text, for example filter "12" matches store 1205.
                 // Matching ignores case.
-                result = result.Where(c => (c.StoreNumber.ToString().ToLower().Contains(args.Filter.ToLower())) || (c.StoreName.ToLower().Contains(args.Filter.ToLower()) && !_storesUserId.Contains(c.StoreId))).ToList();
+                result = result.Where(c => (c.StoreNumber.ToString().ToLower().Contains(args.Filter.ToLower())) || (c.StoreName.ToLower().Contains(args.Filter.ToLower()))).ToList();
             }
 
             _storesFiltered = result.OrderBy(o=>o.StoreNumber).ToList();
