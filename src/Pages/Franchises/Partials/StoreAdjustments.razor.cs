@@ -39,8 +39,8 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises.Partials
             __builder.AddAttribute(1, "class", "col-12");
             __builder.OpenComponent<Radzen.Blazor.RadzenTemplateForm<QuanoRia.Royalty.Shared.ViewModels.Franchises.StoreAdjustmentViewModel>>(2);
             __builder.AddAttribute(3, "class", "p-3");
-            __builder.AddAttribute(4, "Data", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<QuanoRia.Royalty.Shared.ViewModels.Franchises.StoreAdjustmentViewModel>(_StoreAdjustmentModel));
-            __builder.AddAttribute(5, "Submit", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<QuanoRia.Royalty.Shared.ViewModels.Franchises.StoreAdjustmentViewModel>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<QuanoRia.Royalty.Shared.ViewModels.Franchises.StoreAdjustmentViewModel>(this, HandleRegistration)));
+            __builder.AddAttribute(4, "Data", _StoreAdjustmentModel);
+            __builder.AddAttribute(5, "Submit", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<QuanoRia.Royalty.Shared.ViewModels.Franchises.StoreAdjustmentViewModel>(this, HandleRegistration));
             __builder.AddAttribute(6, "autocomplete", "off");
             // Returning false for the Enter key (keyCode 13) stops Enter in a field from
             // submitting the form. Submitting only happens through the Submit button.
@@ -59,16 +59,16 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises.Partials
                 __builder2.OpenComponent<Radzen.Blazor.RadzenNumeric<decimal>>(15);
                 __builder2.AddAttribute(16, "Name", "TxtTotalNetSales");
                 __builder2.AddAttribute(17, "class", "form-control my-2");
-                __builder2.AddAttribute(18, "ShowUpDown", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(false));
+                __builder2.AddAttribute(18, "ShowUpDown", false);
                 __builder2.AddAttribute(19, "Format", "c2");
                 __builder2.AddAttribute(20, "Placeholder", "Enter the adjustment value");
-                __builder2.AddAttribute(21, "InputAttributes", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IReadOnlyDictionary<System.String, System.Object>>(new Dictionary<string, dynamic> { { "aria-label", "enter value" } }));
+                __builder2.AddAttribute(21, "InputAttributes", new Dictionary<string, dynamic> { { "aria-label", "enter value" } });
                 // Net sales are always read-only here and show the _totalNetSales parameter. The
                 // calculation uses the model's TotalNetSales instead.
-                __builder2.AddAttribute(22, "Disabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-                __builder2.AddAttribute(23, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Decimal>(_totalNetSales));
-                __builder2.AddAttribute(24, "ValueChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<System.Decimal>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Decimal>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<System.Decimal>(this, __value => _totalNetSales = __value, _totalNetSales))));
-                __builder2.AddAttribute(25, "ValueExpression", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.Decimal>>>(() => _totalNetSales));
+                __builder2.AddAttribute(22, "Disabled", true);
+                __builder2.AddAttribute(23, "Value", _totalNetSales);
+                __builder2.AddAttribute(24, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Decimal>(this, __value => _totalNetSales = __value));
+                __builder2.AddAttribute(25, "ValueExpression", (System.Linq.Expressions.Expression<System.Func<System.Decimal>>)(() => _totalNetSales));
                 __builder2.CloseComponent();
 
                 __builder2.AddMarkupContent(26, "\r\n                    ");
@@ -77,18 +77,18 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises.Partials
                 __builder2.OpenComponent<Radzen.Blazor.RadzenNumeric<System.Nullable<decimal>>>(28);
                 __builder2.AddAttribute(29, "Name", "TxtAdjustAmount");
                 __builder2.AddAttribute(30, "class", "form-control my-2");
-                __builder2.AddAttribute(31, "ShowUpDown", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(false));
+                __builder2.AddAttribute(31, "ShowUpDown", false);
                 __builder2.AddAttribute(32, "Format", "c2");
                 // Change runs after the bound value is updated. It recalculates the total and
                 // locks the total field while the adjustment has a value.
-                __builder2.AddAttribute(33, "Change", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<System.Nullable<System.Decimal>>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.Decimal>>(this, (System.Nullable<decimal> args) => { OnAdjustFieldChange(args); })));
+                __builder2.AddAttribute(33, "Change", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.Decimal>>(this, (System.Nullable<decimal> args) => { OnAdjustFieldChange(args); }));
                 __builder2.AddAttribute(34, "Placeholder", "Enter the adjustment value");
-                __builder2.AddAttribute(35, "InputAttributes", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IReadOnlyDictionary<System.String, System.Object>>(new Dictionary<string, dynamic> { { "aria-label", "enter value" } }));
+                __builder2.AddAttribute(35, "InputAttributes", new Dictionary<string, dynamic> { { "aria-label", "enter value" } });
                 // _disableAdjust is set by OnTotalFieldChange when the total has a value.
-                __builder2.AddAttribute(36, "Disabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(_disableAdjust));
-                __builder2.AddAttribute(37, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<System.Decimal>>(_StoreAdjustmentModel.AdjustmentAmount));
-                __builder2.AddAttribute(38, "ValueChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<System.Nullable<System.Decimal>>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.Decimal>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<System.Nullable<System.Decimal>>(this, __value => _StoreAdjustmentModel.AdjustmentAmount = __value, _StoreAdjustmentModel.AdjustmentAmount))));
-                __builder2.AddAttribute(39, "ValueExpression", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.Nullable<System.Decimal>>>>(() => _StoreAdjustmentModel.AdjustmentAmount));
+                __builder2.AddAttribute(36, "Disabled", _disableAdjust);
+                __builder2.AddAttribute(37, "Value", _StoreAdjustmentModel.AdjustmentAmount);
+                __builder2.AddAttribute(38, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.Decimal>>(this, __value => _StoreAdjustmentModel.AdjustmentAmount = __value));
+                __builder2.AddAttribute(39, "ValueExpression", (System.Linq.Expressions.Expression<System.Func<System.Nullable<System.Decimal>>>)(() => _StoreAdjustmentModel.AdjustmentAmount));
                 __builder2.CloseComponent();
 
                 __builder2.AddMarkupContent(40, "\r\n                    ");
@@ -97,17 +97,17 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises.Partials
                 __builder2.OpenComponent<Radzen.Blazor.RadzenNumeric<System.Nullable<decimal>>>(42);
                 __builder2.AddAttribute(43, "Name", "TxtTotalAdjust");
                 __builder2.AddAttribute(44, "class", "form-control my-2");
-                __builder2.AddAttribute(45, "ShowUpDown", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(false));
+                __builder2.AddAttribute(45, "ShowUpDown", false);
                 __builder2.AddAttribute(46, "Format", "c2");
                 // Change recalculates the adjustment from the entered total and locks the
                 // adjustment field.
-                __builder2.AddAttribute(47, "Change", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<System.Nullable<System.Decimal>>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.Decimal>>(this, (System.Nullable<decimal> args) => { OnTotalFieldChange(args); })));
+                __builder2.AddAttribute(47, "Change", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.Decimal>>(this, (System.Nullable<decimal> args) => { OnTotalFieldChange(args); }));
                 __builder2.AddAttribute(48, "Placeholder", "Enter the total adjustment value");
-                __builder2.AddAttribute(49, "InputAttributes", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IReadOnlyDictionary<System.String, System.Object>>(new Dictionary<string, dynamic> { { "aria-label", "enter value" } }));
-                __builder2.AddAttribute(50, "Disabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(_disableTotal));
-                __builder2.AddAttribute(51, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<System.Decimal>>(_StoreAdjustmentModel.TotalAdjustment));
-                __builder2.AddAttribute(52, "ValueChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<System.Nullable<System.Decimal>>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.Decimal>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<System.Nullable<System.Decimal>>(this, __value => _StoreAdjustmentModel.TotalAdjustment = __value, _StoreAdjustmentModel.TotalAdjustment))));
-                __builder2.AddAttribute(53, "ValueExpression", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.Nullable<System.Decimal>>>>(() => _StoreAdjustmentModel.TotalAdjustment));
+                __builder2.AddAttribute(49, "InputAttributes", new Dictionary<string, dynamic> { { "aria-label", "enter value" } });
+                __builder2.AddAttribute(50, "Disabled", _disableTotal);
+                __builder2.AddAttribute(51, "Value", _StoreAdjustmentModel.TotalAdjustment);
+                __builder2.AddAttribute(52, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.Decimal>>(this, __value => _StoreAdjustmentModel.TotalAdjustment = __value));
+                __builder2.AddAttribute(53, "ValueExpression", (System.Linq.Expressions.Expression<System.Func<System.Nullable<System.Decimal>>>)(() => _StoreAdjustmentModel.TotalAdjustment));
                 __builder2.CloseComponent();
 
                 __builder2.CloseElement(); // div
@@ -142,18 +142,18 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises.Partials
                 __builder2.OpenComponent<Radzen.Blazor.RadzenUpload>(72);
                 // With Auto off, a picked file is only held here. Nothing is sent until UploadFile
                 // calls Upload after a successful save.
-                __builder2.AddAttribute(73, "Auto", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(false));
+                __builder2.AddAttribute(73, "Auto", false);
                 // Accept only filters the browser's file picker. OnChange still checks the
                 // extension and the size of each chosen file.
                 __builder2.AddAttribute(74, "Accept", "image/*,application/pdf");
-                __builder2.AddAttribute(75, "Change", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Radzen.UploadChangeEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Radzen.UploadChangeEventArgs>(this, args => OnChange(args))));
-                __builder2.AddAttribute(76, "Complete", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Radzen.UploadCompleteEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Radzen.UploadCompleteEventArgs>(this, OnComplete)));
+                __builder2.AddAttribute(75, "Change", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Radzen.UploadChangeEventArgs>(this, args => OnChange(args)));
+                __builder2.AddAttribute(76, "Complete", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Radzen.UploadCompleteEventArgs>(this, OnComplete));
                 // An HTTP error status ends the upload here instead of in OnComplete: warned, and
                 // the saved model goes back to the opener as after a refused upload.
                 __builder2.AddAttribute(104, "Error", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Radzen.UploadErrorEventArgs>(this, args => { _toastService.ShowWarning(Messages.ErrorMessages.GenericError); _DialogService.Close(_StoreAdjustmentModel); }));
                 // The upload address is built at render time from the store, year, period and week
                 // parameters.
-                __builder2.AddAttribute(77, "Url", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>($"{QuanoRia.Royalty.Shared.Constants.Routes.FranchisesEndPoints.UploadAdjustFile}/{_store}/{_year}/{_period}/{_week}"));
+                __builder2.AddAttribute(77, "Url", $"{QuanoRia.Royalty.Shared.Constants.Routes.FranchisesEndPoints.UploadAdjustFile}/{_store}/{_year}/{_period}/{_week}");
                 __builder2.AddAttribute(78, "class", "w-100");
                 __builder2.AddAttribute(79, "id", "fuAdjustPeriod");
                 // _uploadField is only set once this component has rendered. OnChange, OnComplete
@@ -176,12 +176,12 @@ _uploadField = (Radzen.Blazor.RadzenUpload)__value;
                 __builder2.OpenElement(85, "div");
                 __builder2.AddAttribute(86, "class", "col-md-12");
                 __builder2.OpenComponent<Radzen.Blazor.RadzenTextArea>(87);
-                __builder2.AddAttribute(88, "Rows", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(5));
-                __builder2.AddAttribute(89, "Cols", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(50));
+                __builder2.AddAttribute(88, "Rows", 5);
+                __builder2.AddAttribute(89, "Cols", 50);
                 __builder2.AddAttribute(90, "class", "w-100");
-                __builder2.AddAttribute(91, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_StoreAdjustmentModel.Commentary));
-                __builder2.AddAttribute(92, "ValueChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<System.String>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.String>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<System.String>(this, __value => _StoreAdjustmentModel.Commentary = __value, _StoreAdjustmentModel.Commentary))));
-                __builder2.AddAttribute(93, "ValueExpression", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.String>>>(() => _StoreAdjustmentModel.Commentary));
+                __builder2.AddAttribute(91, "Value", _StoreAdjustmentModel.Commentary);
+                __builder2.AddAttribute(92, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.String>(this, __value => _StoreAdjustmentModel.Commentary = __value));
+                __builder2.AddAttribute(93, "ValueExpression", (System.Linq.Expressions.Expression<System.Func<System.String>>)(() => _StoreAdjustmentModel.Commentary));
                 __builder2.CloseComponent();
                 __builder2.CloseElement(); // div
 
@@ -196,16 +196,16 @@ _uploadField = (Radzen.Blazor.RadzenUpload)__value;
                 __builder2.CloseElement(); // div
                 __builder2.AddMarkupContent(94, "\r\n        ");
                 __builder2.OpenComponent<Radzen.Blazor.RadzenButton>(95);
-                __builder2.AddAttribute(96, "ButtonType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Radzen.ButtonType>(Radzen.ButtonType.Submit));
+                __builder2.AddAttribute(96, "ButtonType", Radzen.ButtonType.Submit);
                 __builder2.AddAttribute(97, "Text", "Submit");
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(98, "\r\n        ");
                 __builder2.OpenComponent<Radzen.Blazor.RadzenButton>(99);
-                __builder2.AddAttribute(100, "ButtonType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Radzen.ButtonType>(Radzen.ButtonType.Button));
-                __builder2.AddAttribute(101, "ButtonStyle", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Radzen.ButtonStyle>(Radzen.ButtonStyle.Danger));
+                __builder2.AddAttribute(100, "ButtonType", Radzen.ButtonType.Button);
+                __builder2.AddAttribute(101, "ButtonStyle", Radzen.ButtonStyle.Danger);
                 __builder2.AddAttribute(102, "Text", "Cancel");
                 // Closing with null tells the opener that nothing was saved.
-                __builder2.AddAttribute(103, "Click", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, args => { _DialogService.Close(null); })));
+                __builder2.AddAttribute(103, "Click", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, args => { _DialogService.Close(null); }));
                 __builder2.CloseComponent();
             }
             ));
