@@ -21,7 +21,7 @@ namespace QuanoRia.Royalty.Client.Pages
         [Inject] IJSRuntime _jsRuntime { get; set; }
         [Inject] DialogService _DialogService { get; set; }
         [Inject] TooltipService tooltipService { get; set; }
-        [Inject] IFranchisesService _frachieseServices { get; set; }
+        [Inject] IFranchisesService _franchisesServices { get; set; }
         [Inject] IAuthService _authService { get; set; }
         [Inject] Blazored.Toast.Services.IToastService _toastService { get; set; }
         [Inject] NavigationManager _navigationManager { get; set; }
@@ -61,7 +61,7 @@ namespace QuanoRia.Royalty.Client.Pages
             {
                 _requestAdjust.status = 0;
                 _requestAdjust.active = 1;
-                var response = await _frachieseServices.GetStoresAdjustments(_requestAdjust);
+                var response = await _franchisesServices.GetStoresAdjustments(_requestAdjust);
                 if (response.Success)
                 {
                     _storeAdjusts = response.Data!;
@@ -97,7 +97,7 @@ namespace QuanoRia.Royalty.Client.Pages
             adjust.ApprovedDeniedDate = DateTime.Now;
             adjust.LastModifiedOn = DateTime.Now;
             adjust.LastModifiedBy = _loggedUser.UserId;
-            var responseSave = await _frachieseServices.SaveAdjustment(adjust);
+            var responseSave = await _franchisesServices.SaveAdjustment(adjust);
             if (responseSave.Success)
             {
                 // On success the row is swapped for the copy the save returns, so the grid renders
@@ -135,7 +135,7 @@ namespace QuanoRia.Royalty.Client.Pages
                 adjust.ApprovedDeniedDate = DateTime.Now;
                 adjust.LastModifiedOn = DateTime.Now;
                 adjust.LastModifiedBy = _loggedUser.UserId;
-                var responseSave = await _frachieseServices.SaveAdjustment(adjust);
+                var responseSave = await _franchisesServices.SaveAdjustment(adjust);
                 if (responseSave.Success)
                 {
                     var index = _storeAdjusts.FindIndex(i => i.AdjustmentId == adjust.AdjustmentId);

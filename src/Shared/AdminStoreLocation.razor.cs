@@ -299,7 +299,7 @@ namespace QuanoRia.Royalty.Client.Shared
             _navigationManager.NavigateTo("admin/stores", forceLoad: true);
         }
 
-        private void AdmiUser()
+        private void AdminUser()
         {
             _navigationManager.NavigateTo("admin/users", forceLoad: true);
         }

@@ -250,14 +250,14 @@ public class ExternalLogin : ComponentBase
         AzureAdAuthorizationCodeRequest _requestAuthCode = new AzureAdAuthorizationCodeRequest();
         // The authorization code is read from the same AuthCode key the popup callback writes for
         // both providers.
-        var _oAuthVerifier = await _localStorage.GetItemAsync<string>(StorageConstants.Auth.AuthCode);
+        var _authCode = await _localStorage.GetItemAsync<string>(StorageConstants.Auth.AuthCode);
         _azureConfigAuth.State = await _localStorage.GetItemAsStringAsync(StorageConstants.Auth.State);
         _azureConfigAuth.CodeChallenge = await _localStorage.GetItemAsStringAsync(StorageConstants.Auth.CodeChallenge);
         _azureConfigAuth.CodeVerifier = await _localStorage.GetItemAsStringAsync(StorageConstants.Auth.CodeVerifier);
         
         _requestAuthCode.CodeVerifier = _azureConfigAuth.CodeVerifier;
         _requestAuthCode.State = _azureConfigAuth.State;
-        _requestAuthCode.Code = _oAuthVerifier;
+        _requestAuthCode.Code = _authCode;
 
         await _jsRuntime.InvokeVoidAsync("ShowLoading", false, "Please wait, until we obtain your information");
         var result = await _authService.GetAzureJWTAsync(_requestAuthCode);

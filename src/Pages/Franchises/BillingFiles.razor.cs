@@ -55,7 +55,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
 
         #region Properties
         BillingFileRequest _requestFiles = new();
-        DeleteBillingFileRequest _requestdDeleteFile = new();
+        DeleteBillingFileRequest _requestDeleteFile = new();
         #endregion
 
         private RadzenUpload _uploadField;
@@ -238,13 +238,13 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             try
             {
                 var rawResult = args.RawResponse;
-                ServiceResponse<BillingFileViewModel> catalogResult = new ServiceResponse<BillingFileViewModel>();
-                catalogResult.Data = new BillingFileViewModel();
+                ServiceResponse<BillingFileViewModel> uploadResult = new ServiceResponse<BillingFileViewModel>();
+                uploadResult.Data = new BillingFileViewModel();
                 // This replaces the instance created just above. Invalid or null JSON throws into
                 // the catch below. A literal null response makes the Success check throw into the
                 // same catch.
-                catalogResult = JsonSerializer.Deserialize<ServiceResponse<BillingFileViewModel>>(rawResult, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
-                if (catalogResult.Success)
+                uploadResult = JsonSerializer.Deserialize<ServiceResponse<BillingFileViewModel>>(rawResult, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+                if (uploadResult.Success)
                 {
                     // Clear the picker first, then reload through the parent. That reload
                     // refreshes _billingFiles, which later size checks sum.
@@ -255,7 +255,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                 }
                 else
                 {
-                    _toastService.ShowWarning(catalogResult.Message);
+                    _toastService.ShowWarning(uploadResult.Message);
                 }
             }
             catch (Exception e)
@@ -276,32 +276,32 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
         {
             // The shared request is filled before confirming. If the user cancels, it stays filled
             // but unused, and the next delete overwrites it.
-            _requestdDeleteFile.billingFile = billingFile.BillingPeriodFileId;
-            _requestdDeleteFile.store = billingFile.StoreId;
-            _requestdDeleteFile.year = billingFile.FiscalYear;
-            _requestdDeleteFile.period = billingFile.FiscalPeriod;
-            _requestdDeleteFile.week = billingFile.FiscalWeek;            
+            _requestDeleteFile.billingFile = billingFile.BillingPeriodFileId;
+            _requestDeleteFile.store = billingFile.StoreId;
+            _requestDeleteFile.year = billingFile.FiscalYear;
+            _requestDeleteFile.period = billingFile.FiscalPeriod;
+            _requestDeleteFile.week = billingFile.FiscalWeek;            
 
             // Confirm returns a nullable bool. Closing the dialog gives null, which is treated
             // like No.
             if (await DialogService.Confirm("Are you sure to delete the '" + billingFile.FileName + "' file?", "Billing File", new ConfirmOptions() { OkButtonText = "Yes", CancelButtonText = "No" }) == true)
             {
-                var catalogResult = await _franchisesServices.DeleteBillingFile(_requestdDeleteFile);
-                if (catalogResult.Success)
+                var deleteResult = await _franchisesServices.DeleteBillingFile(_requestDeleteFile);
+                if (deleteResult.Success)
                 {
                     _toastService.ShowSuccess(Constants.Messages.SuccessMessages.FileDeleted);
                     await _Parent.GetFiles();
                 }
                 else
                 {
-                    _toastService.ShowWarning(catalogResult.Message);
+                    _toastService.ShowWarning(deleteResult.Message);
                 }
             }
         }
 
         private bool ValidateFileSize(Radzen.FileInfo _file)
         {
-            Boolean bandera = true;
+            Boolean isValid = true;
             // Each picked file is checked against the listed files alone, not against the other
             // files in the same selection. For example, 9 MB already listed plus a 1.5 MB file
             // gives 10.5 and is refused. A total of exactly 10 passes because the test is strictly
@@ -311,14 +311,14 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             Console.WriteLine(MB_Checked);
             if (MB_Checked > 10)
             {
-                bandera = false;
+                isValid = false;
             }
-            return bandera;
+            return isValid;
         }
 
         private bool ValidateFileType(Radzen.FileInfo _file)
         {
-            Boolean bandera = true;
+            Boolean isValid = true;
             // DirectoryInfo is used only to read the extension from the name. For example,
             // "Scan.PDF" becomes "pdf" before it is matched against FileTypeAllowed.AllowedTypes.
             // This check applies even if the browser's Accept filter was bypassed in the picker.
@@ -326,10 +326,10 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
 
             if (FileTypeAllowed.AllowedTypes.Where(w => w.FileExtension == extensionFile.Extension.Replace(".", "").Trim().ToLower()).Count() == 0)
             {
-                bandera = false;
-                return bandera;
+                isValid = false;
+                return isValid;
             }
-            return bandera;
+            return isValid;
         }
     }
 }

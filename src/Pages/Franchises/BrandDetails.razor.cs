@@ -124,11 +124,11 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             _requestStores.week = fiscalDto.week_period_number;
             _requestStores.user = _userId;
 
-            ServiceResponse<List<StoreViewModel>>? gstoreservice = await _fraServices.GetStoreSalesByUserBrandCode(_requestStores);
+            ServiceResponse<List<StoreViewModel>>? storesResponse = await _fraServices.GetStoreSalesByUserBrandCode(_requestStores);
 
             // On failure the previous store list stays on screen.
-            if (gstoreservice.Success)
-                brandStores = gstoreservice.Data;
+            if (storesResponse.Success)
+                brandStores = storesResponse.Data;
         }
         /// <summary>
         /// selectedValue is null when the user clears the dropdown.
@@ -198,14 +198,14 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             }
         }
 
-        private async Task OpenAddUserModal()
+        private async Task OpenAdjustmentsModal()
         {
-            VwFiscalPeriodViewModel context = GetSelectedFiscalPeriodDetails(_fiscalPeriodSelected);
+            VwFiscalPeriodViewModel fiscalPeriod = GetSelectedFiscalPeriodDetails(_fiscalPeriodSelected);
 
             var addStoreModal = await _DialogService.OpenAsync<StoreAdjustmentBrand>("Brand Adjustments",
        new Dictionary<string, object>() {
         { "_userSessionId", _userId },
-        { "_fiscalPeriod", context },
+        { "_fiscalPeriod", fiscalPeriod },
         { "_brand", brand },
         { "_brandStores", brandStores }
        },

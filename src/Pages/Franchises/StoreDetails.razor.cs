@@ -201,7 +201,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
         {
             // Divisor that turns the percent rates into fractions. A RoyaltyRate of 6 becomes 6 /
             // 100 = 0.06, so 13,500 in sales gives 810 in royalty.
-            int totalNetSales = 100;
+            int percentDivisor = 100;
 
             if (_fiscalPeriodSelected != "" ||  _fiscalPeriodSelected != null)
             {
@@ -215,9 +215,9 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
                 _totalSales = _totalSales * store.ExchangeRate.Value;
                 // Every fee is based on the converted total. The royalty and both advertising
                 // rates must not be null, or .Value throws.
-                _totalRoyaltyRate = _totalSales * (store.RoyaltyRate / totalNetSales).Value;
-                _totalAdvertisementRate = _totalSales * (store.AdvertisementRate / totalNetSales).Value;
-                _totalAdvertisementRateIntl = _totalSales * (store.AdvertisementRateIntl / totalNetSales).Value;
+                _totalRoyaltyRate = _totalSales * (store.RoyaltyRate / percentDivisor).Value;
+                _totalAdvertisementRate = _totalSales * (store.AdvertisementRate / percentDivisor).Value;
+                _totalAdvertisementRateIntl = _totalSales * (store.AdvertisementRateIntl / percentDivisor).Value;
                 // The invoice amount is royalty plus local plus national advertising. The
                 // adjustment amounts shown on the page are not part of this sum.
                 _totalRoyalty = (_totalRoyaltyRate + _totalAdvertisementRate + _totalAdvertisementRateIntl);

@@ -143,10 +143,10 @@ public partial class StoreSalesEntry : IDisposable
     }
     private async Task LoadDataAsync()
     {
-        var authStateTask = await _stateProvider.GetLoggedUser();
+        var loggedUser = await _stateProvider.GetLoggedUser();
 
-        if (authStateTask.Identity.IsAuthenticated)
-            _userId = Convert.ToInt32(authStateTask.GetUserId());
+        if (loggedUser.Identity.IsAuthenticated)
+            _userId = Convert.ToInt32(loggedUser.GetUserId());
 
         var getReasonSales = await _saleServices.GetReasonSales();
         _reasonSales = getReasonSales.Data;

@@ -151,12 +151,12 @@ namespace QuanoRia.Royalty.Client.Shared.Components
         private async Task OnChange()
         {
             // Brand nodes fail this cast, so only store selections are saved.
-            var storeTreeView = selection as StoreViewModel;
-            if (storeTreeView != null)
+            var selectedStore = selection as StoreViewModel;
+            if (selectedStore != null)
             {
                 // RefreshStores decodes this back to an int StoreId, so both sides must encode the
                 // same field.
-                storeCode = QuanoRia.Royalty.Shared.Utils.Base64Encode(storeTreeView.StoreId.ToString());
+                storeCode = QuanoRia.Royalty.Shared.Utils.Base64Encode(selectedStore.StoreId.ToString());
                 await _localStorage.SetItemAsync(StorageConstants.Local.StoreSelected, storeCode);
             }
         }

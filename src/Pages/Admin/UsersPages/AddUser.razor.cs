@@ -34,9 +34,9 @@ namespace QuanoRia.Royalty.Client.Pages.Admin.UsersPages
         private UserViewModel _UserOriginalModel = new UserViewModel();
         /// <summary>
         /// True means nothing differs from the baseline, so the Submit button starts disabled. It
-        /// is bound directly to "Disabled", so the name reads inverted.
+        /// is bound directly to "Disabled".
         /// </summary>
-        private bool _inputsChanges { get; set; } = true;
+        private bool _inputsUnchanged { get; set; } = true;
         private EditContext _editContext;
         #endregion
 
@@ -155,7 +155,7 @@ namespace QuanoRia.Royalty.Client.Pages.Admin.UsersPages
             builder.OpenComponent<RadzenButton>(36);
             builder.AddAttribute(37, "ButtonType", ButtonType.Submit);
             builder.AddAttribute(38, "Text", "Submit");
-            builder.AddAttribute(39, "Disabled", _inputsChanges);
+            builder.AddAttribute(39, "Disabled", _inputsUnchanged);
             builder.CloseComponent();
 
             builder.OpenComponent<RadzenButton>(40);
@@ -228,36 +228,36 @@ namespace QuanoRia.Royalty.Client.Pages.Admin.UsersPages
         {
             if (_UserOriginalModel.Username != _UserModel.Username)
             {
-                _inputsChanges = false;
+                _inputsUnchanged = false;
                 return;
             }
             else if (_UserOriginalModel.FirstName != _UserModel.FirstName)
             {
-                _inputsChanges = false;
+                _inputsUnchanged = false;
                 return;
             }
             else if (_UserOriginalModel.LastName != _UserModel.LastName)
             {
-                _inputsChanges = false;
+                _inputsUnchanged = false;
                 return;
             }
             else if (_UserOriginalModel.Email != _UserModel.Email)
             {
-                _inputsChanges = false;
+                _inputsUnchanged = false;
                 return;
             }
             else if (_UserOriginalModel.AllowAdminPages != _UserModel.AllowAdminPages)
             {
-                _inputsChanges = false;
+                _inputsUnchanged = false;
                 return;
             }
             else if (_UserOriginalModel.LocalPermissions != _UserModel.LocalPermissions)
             {
-                _inputsChanges = false;
+                _inputsUnchanged = false;
                 return;
             }
 
-            _inputsChanges = true;
+            _inputsUnchanged = true;
         }
 
         /// <summary>
