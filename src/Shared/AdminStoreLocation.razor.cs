@@ -169,9 +169,6 @@ namespace QuanoRia.Royalty.Client.Shared
             _hasAdminPages = _loggedUser.HasAdminPages;
             _hasStoresPages = _loggedUser.HasStoreDetailPages;
 
-            var userName = loggedData.Username;
-            var firstName = loggedData.FirstName;
-            var lastName = loggedData.LastName;
             _userFullName = loggedData.FullName;
 
 
@@ -180,9 +177,7 @@ namespace QuanoRia.Royalty.Client.Shared
             // storage is read.
             isLoading = true;
 
-            var storesLocal = await _localStorage.GetItemAsync<string>(StorageConstants.Local.UserStores);
-
-            string jsonString = storesLocal;
+            string jsonString = await _localStorage.GetItemAsync<string>(StorageConstants.Local.UserStores);
 
             string jsonStringLoginAs = await _localStorage.GetItemAsync<string>(StorageConstants.Local.UserStoresLoginAs);
 
@@ -205,11 +200,10 @@ namespace QuanoRia.Royalty.Client.Shared
                 UserBrandsFilter = UserBrands;
 
                 //Expand brand from store selected before
-                var storeCodeLocal = await _localStorage.GetItemAsync<string>(StorageConstants.Local.StoreSelected);
                 // StoreSelected holds the Base64 text of the numeric store id. Its brand is
                 // expanded and the store preselected, so the tree reopens where the user left it.
                 // Text that does not decode to an integer throws here.
-                storeCode = storeCodeLocal;
+                storeCode = await _localStorage.GetItemAsync<string>(StorageConstants.Local.StoreSelected);
                 if (storeCode != null)
                 {
                     var storeId = Convert.ToInt32(Utils.Base64Decode(storeCode));

@@ -55,7 +55,7 @@ public class ExternalLogin : ComponentBase
             builder.AddAttribute(9, "id", "txtUserName");
             builder.AddAttribute(10, "Placeholder", "User name");
             builder.AddAttribute(11, "Value", userName);
-            builder.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value => userName = value)));
+            builder.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<string>(this, value => userName = value));
             builder.AddAttribute(13, "ValueExpression", (Expression<Func<string>>)(() => userName));
             builder.CloseComponent();
             builder.CloseElement();
@@ -179,8 +179,7 @@ public class ExternalLogin : ComponentBase
 
         // Opens the provider's authorization URL in a centered 900x500 popup. Its return to this
         // page with a code is handled in OnInitializedAsync.
-        var resultadURL = await _authService.GetWorldManagerAuthUrl();
-        _authenticationURL = resultadURL;
+        _authenticationURL = await _authService.GetWorldManagerAuthUrl();
 
         await _jsRuntime.InvokeVoidAsync("PopupCenter", _authenticationURL, "World Manager - Login", "900", "500");
     }

@@ -117,7 +117,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
             builder.OpenElement(30, "div");
             builder.AddAttribute(31, "class", "col-12");
             builder.OpenComponent<RadzenDataGrid<BillingFileViewModel>>(32);
-            builder.AddAttribute(33, "Data", (IEnumerable<BillingFileViewModel>)_billingFiles);
+            builder.AddAttribute(33, "Data", _billingFiles);
             builder.AddAttribute(34, "class", "");
             builder.AddAttribute(35, "GridLines", DataGridGridLines.Both);
             builder.AddAttribute(36, "Columns", (RenderFragment)(columns =>
@@ -237,13 +237,12 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
         {
             try
             {
-                var rawResult = args.RawResponse;
                 ServiceResponse<BillingFileViewModel> uploadResult = new ServiceResponse<BillingFileViewModel>();
                 uploadResult.Data = new BillingFileViewModel();
                 // This replaces the instance created just above. Invalid or null JSON throws into
                 // the catch below. A literal null response makes the Success check throw into the
                 // same catch.
-                uploadResult = JsonSerializer.Deserialize<ServiceResponse<BillingFileViewModel>>(rawResult, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+                uploadResult = JsonSerializer.Deserialize<ServiceResponse<BillingFileViewModel>>(args.RawResponse, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
                 if (uploadResult.Success)
                 {
                     // Clear the picker first, then reload through the parent. That reload

@@ -202,7 +202,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
         {
             VwFiscalPeriodViewModel fiscalPeriod = GetSelectedFiscalPeriodDetails(_fiscalPeriodSelected);
 
-            var addStoreModal = await _DialogService.OpenAsync<StoreAdjustmentBrand>("Brand Adjustments",
+            await _DialogService.OpenAsync<StoreAdjustmentBrand>("Brand Adjustments",
        new Dictionary<string, object>() {
         { "_userSessionId", _userId },
         { "_fiscalPeriod", fiscalPeriod },

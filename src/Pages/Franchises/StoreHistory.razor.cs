@@ -25,11 +25,11 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
         private const string CellSeparator = "\r\n                                            ";
         private const string TotalSeparator = "\r\n                                        ";
 
-        [ParameterAttribute] public int storeId { get; set; }
-        [ParameterAttribute] public string? _periodFrequency { get; set; }
-        [ParameterAttribute] public int _TotalSalesDates { get; set; }
-        [ParameterAttribute] public int _TotalSalesDatesProcessed { get; set; }
-        [ParameterAttribute] public int _TotalSalesDatesPendings { get; set; }
+        [Parameter] public int storeId { get; set; }
+        [Parameter] public string? _periodFrequency { get; set; }
+        [Parameter] public int _TotalSalesDates { get; set; }
+        [Parameter] public int _TotalSalesDatesProcessed { get; set; }
+        [Parameter] public int _TotalSalesDatesPendings { get; set; }
         [Inject] private IAuthService _authService { get; set; } = default!;
         [Inject] private IToastService _toastService { get; set; } = default!;
         [Inject] private NavigationManager _navigationManager { get; set; } = default!;
@@ -39,7 +39,7 @@ namespace QuanoRia.Royalty.Client.Pages.Franchises
         /// <summary>
         /// Rows are rendered in list order; nothing here sorts by SaleDate.
         /// </summary>
-        [ParameterAttribute] public List<UnitSalesViewModel> SalesHistory { get; set; } = new List<UnitSalesViewModel>();
+        [Parameter] public List<UnitSalesViewModel> SalesHistory { get; set; } = new List<UnitSalesViewModel>();
         private GetSalesByFiscalPeriodRequest request = new GetSalesByFiscalPeriodRequest();
         private string currencyFormat = "{0:C2}";
 

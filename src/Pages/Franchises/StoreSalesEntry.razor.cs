@@ -162,9 +162,7 @@ public partial class StoreSalesEntry : IDisposable
 
         r = r + "<ul>";
 
-        var DistinctDates = LstInvalidDate.ToList();
-
-        foreach (var d in DistinctDates)
+        foreach (var d in LstInvalidDate)
         {
             r = r + "<li>";
             r = r + d.ToString("MM/dd/yyyy");

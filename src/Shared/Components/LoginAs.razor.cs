@@ -71,10 +71,9 @@ namespace QuanoRia.Royalty.Client.Shared.Components
 
         protected override async Task OnInitializedAsync()
         {
-            var authState = await _stateProvider.GetAuthenticationStateLoginAs();
-            if (authState is not null)
+            var userInfo = await _stateProvider.GetAuthenticationStateLoginAs();
+            if (userInfo is not null)
             {
-                var userInfo = authState;
                 var userName = userInfo.Identity.Name;
                 var firstName = userInfo.GetFirstName();
                 var lastName = userInfo.GetLastName();

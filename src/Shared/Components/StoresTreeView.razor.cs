@@ -90,7 +90,7 @@ namespace QuanoRia.Royalty.Client.Shared.Components
 
                 builder.OpenComponent<RadzenTree>(21);
                 builder.AddAttribute(22, "Style", "width: 100%; max-heights: 465px");
-                builder.AddAttribute(23, "Data", (System.Collections.IEnumerable)UserBrands);
+                builder.AddAttribute(23, "Data", UserBrands);
                 builder.AddAttribute(24, "Change", EventCallback.Factory.Create<TreeEventArgs>(this, OnChange));
                 builder.AddAttribute(25, "class", "store-treeview");
                 builder.AddAttribute(26, "Value", selection);
@@ -192,8 +192,7 @@ namespace QuanoRia.Royalty.Client.Shared.Components
                 UserBrands = JsonSerializer.Deserialize<List<BrandViewModel>>(jsonString);
                 // Both names refer to the same list instance.
                 UserBrandsFilter = UserBrands;
-                var selected = await _localStorage.GetItemAsync<string>(StorageConstants.Local.StoreSelected);
-                storeCode = selected;
+                storeCode = await _localStorage.GetItemAsync<string>(StorageConstants.Local.StoreSelected);
                 if (storeCode != null)
                 {
                     // Convert.ToInt32 throws if the decoded text is not an integer.

@@ -374,13 +374,12 @@ _uploadField = (Radzen.Blazor.RadzenUpload)__value;
         {
             try
             {
-                string s = args.RawResponse;
                 ServiceResponse<StoreAdjustmentViewModel> _result = new ServiceResponse<StoreAdjustmentViewModel>();
                 _result.Data = new StoreAdjustmentViewModel();
                 // The server's raw response is read case-insensitively, so property casing does
                 // not have to match. This result replaces the object created just above. A parse
                 // failure ends up in the catch below and is shown as a warning.
-                _result = System.Text.Json.JsonSerializer.Deserialize<ServiceResponse<StoreAdjustmentViewModel>>(s, new JsonSerializerOptions
+                _result = System.Text.Json.JsonSerializer.Deserialize<ServiceResponse<StoreAdjustmentViewModel>>(args.RawResponse, new JsonSerializerOptions
                 {
                     PropertyNameCaseInsensitive = true
                 });
