@@ -91,7 +91,7 @@ namespace QuanoRia.Royalty.Client.Pages
             // Opens the download route with the file id appended, in a new browser tab.
             await _jsRuntime.InvokeVoidAsync("eval", $"let _discard_ = open(`{QuanoRia.Royalty.Shared.Constants.Routes.FranchisesEndPoints.DownloadFile}/{billingFileId}`, `_blank`)");
         }
-        private async Task OpenApprovalDialog(StoreAdjustmentViewModel adjust)
+        private async Task ApproveAdjustment(StoreAdjustmentViewModel adjust)
         {
             adjust.IsApproved = 1;
             adjust.ApprovedDeniedDate = DateTime.Now;
@@ -156,13 +156,13 @@ namespace QuanoRia.Royalty.Client.Pages
         {
             // The two ShowLoading calls wrap the whole approval loop.
             await _jsRuntime.InvokeVoidAsync("ShowLoading", false, "Please wait, until we process your request.");
-            // The snapshot is needed because OpenApprovalDialog replaces entries of _storeAdjusts
+            // The snapshot is needed because ApproveAdjustment replaces entries of _storeAdjusts
             // by index, and assigning through the List indexer during a foreach over the same list
             // throws InvalidOperationException. Only pending rows are saved, one at a time, in
             // list order, so a row approved or denied before stays as it was saved.
             foreach (StoreAdjustmentViewModel adjust in _storeAdjusts.Where(w => w.IsApproved == 0).ToList())
             {
-                await OpenApprovalDialog(adjust);
+                await ApproveAdjustment(adjust);
             }
             await _jsRuntime.InvokeVoidAsync("ShowLoading", true, "");
         }
